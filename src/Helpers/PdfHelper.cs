@@ -102,7 +102,7 @@ public static class PdfHelper
     /// Rewrites the stream in place: it is read from 0, then truncated and refilled with the
     /// converted PDF, and left at position 0. The stream must be seekable and writable.
     /// </summary>
-    public static void ConvertCollageToOtherPdfVersion(Stream output, PdfFormat pdfFormat, PdfVersion pdfVersion)
+    public static void ConvertCollageToOtherPdfVersion(this Stream output, PdfFormat pdfFormat, PdfVersion pdfVersion)
     {
         using (var ms = new MemoryStream())
         {
@@ -133,7 +133,7 @@ public static class PdfHelper
     /// <summary>
     ///     Метод Конвертирует PDF к PDF/A и PDF правильной версии
     /// </summary>
-    public static void ConvertCollageToOtherPdfVersion(string pdfFile, PdfFormat pdfFormat, PdfVersion pdfVersion)
+    public static void ConvertCollageToOtherPdfVersion(this string pdfFile, PdfFormat pdfFormat, PdfVersion pdfVersion)
     {
         // Saves over the same file it was opened from.
         using (var pdfDocument = new Document(pdfFile))

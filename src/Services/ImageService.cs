@@ -32,7 +32,7 @@ public class ImageService : Interfaces.IImageService {
     /// <param name="pdfVersion">Версия формата сохранения Pdf-файла</param>
     public void PngToPdf(string input, string output, PdfFormat pdfFormat = PdfFormat.Default, PdfVersion pdfVersion = PdfVersion.v_1_7) {
         // Проверка расширения входящего файла
-        ExtensionsHelper.CheckTheFileExtensions(input, output, "png", ".pdf");
+        ExtensionsHelper.CheckTheFileExtensions(input, output, ".png", ".pdf");
         ImageToPdf(input, output, pdfFormat, pdfVersion);
     }
 

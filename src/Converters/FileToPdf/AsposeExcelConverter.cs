@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Briraria.Platform.Converter.Types;
-using Briraria.Platform.Converter.Types.Signs;
 
 
 using Logger = Microsoft.Extensions.Logging.ILogger;

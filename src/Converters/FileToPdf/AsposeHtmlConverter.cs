@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using Briraria.Platform.Converter.Types;
-using Briraria.Platform.Converter.Types.Signs;
 
 using Logger = Microsoft.Extensions.Logging.ILogger;
 using Microsoft.Extensions.Logging;

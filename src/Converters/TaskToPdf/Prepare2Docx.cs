@@ -8,7 +8,6 @@ using System.IO;
 using Briraria.Platform.ThirdParty.AsposeLicense;
 using Aspose.Words.Drawing;
 using Aspose.BarCode;
-using Aspose.BarCode.BarCodeRecognition;
 using System.Drawing;
 using Path=System.IO.Path;
 using SkiaSharp;

@@ -11,7 +11,6 @@ using System.IO;
 using System.Threading;
 using Aspose.Words;
 using Aspose.Words.Saving;
-using Briraria.Platform.Converter.Types.Signs;
 using Briraria.Platform.ThirdParty;
 using System.Xml.Serialization;
 

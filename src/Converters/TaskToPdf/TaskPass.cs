@@ -19,7 +19,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
 		/// <summary>
 		/// Serialized as child elements that carry the Name and Value attributes.
 		/// </summary>
-		public List<CustomProperty> CustomProperties { get; set; }
+		public List<CustomProperty> CustomProperties { get; set; } = new List<CustomProperty>();
 
 		public ExecutorInfo EXECUTOR { get; set; }
 
@@ -65,22 +65,22 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
 		/// <summary>
 		/// Список визирующих задачу на отправку карточки: для сохранения совместимости с текущей версией task
 		/// </summary>
-		public List<SignerInfo> SIGNERLIST { get; set; }
+		public List<SignerInfo> SIGNERLIST { get; set; } = new List<SignerInfo>();
 		
 		/// <summary>
 		/// Список подписантов карточки: Для сохранения совместимости с текущей версией task
 		/// </summary>
-		public List<SignerInfo> SIGNERDATELIST { get; set; } 
+		public List<SignerInfo> SIGNERDATELIST { get; set; } = new List<SignerInfo>();
 
 		/// <summary>
 		/// Список информации по адресам рассылки задачи
 		/// </summary>
-		public List<AddrInfo> ADDRLIST { get; set; }
+		public List<AddrInfo> ADDRLIST { get; set; } = new List<AddrInfo>();
 
 		/// <summary>
 		/// Список закладок объекта и их значений
 		/// </summary>
-		public List<OtherBookmark> OTHERBOOKMARKLIST { get; set; }
+		public List<OtherBookmark> OTHERBOOKMARKLIST { get; set; } = new List<OtherBookmark>();
 	}
 
 	#endregion

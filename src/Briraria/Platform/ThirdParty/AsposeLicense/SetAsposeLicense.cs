@@ -4,7 +4,7 @@ namespace Briraria.Platform.ThirdParty.AsposeLicense;
 /// Each method licenses one library by loading the shared licence file by name, so it must be
 /// called before that library's first conversion to avoid evaluation-mode output.
 /// </summary>
-public static class SetLocalAsposeLicense {
+public static class SetAsposeLicense {
     public static void PdfLicense() {
         var license = new Aspose.Pdf.License();
         // The file name is relative, so the library resolves it by its own search rules rather
