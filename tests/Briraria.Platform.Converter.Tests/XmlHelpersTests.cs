@@ -1,0 +1,104 @@
+using System.Text;
+using Briraria.Platform.Converter.Converters.TaskToPdf;
+using Briraria.Platform.Converter.Helpers;
+
+namespace Briraria.Platform.Converter.Tests;
+
+public class XmlHelpersTests
+{
+    private const string Passport =
+        "<?xml version=\"1.0\" encoding=\"utf-8\"?><PASSPORT>" +
+        "<CustomProperties><CustomProperty Name=\"DocKind\" Value=\"Письмо\" /></CustomProperties>" +
+        "<ANNOTATION>О поставке</ANNOTATION><REFNUMDATE>2-2301/1679 от 15.12.2015</REFNUMDATE>" +
+        "<SIGNERLIST><SignerInfo><SIGNERPOST>Директор</SIGNERPOST><SIGNERNAME>Иванов И.И.</SIGNERNAME></SignerInfo></SIGNERLIST>" +
+        "<ADDRLIST><AddrInfo><ADDRORG>ООО Ромашка</ADDRORG></AddrInfo></ADDRLIST></PASSPORT>";
+
+    public class Card
+    {
+        public string Name { get; set; }
+        public List<string> Notes { get; set; } = new List<string>();
+    }
+
+    [Fact]
+    public void PassportIsReadFromPathAndStreamAndMissingListsStartEmpty()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+        File.WriteAllText(path, Passport, Encoding.UTF8);
+        try
+        {
+            var fromPath = PassportHelper.ReadXml(path);
+            using var stream = new MemoryStream(Encoding.UTF8.GetBytes(Passport));
+            var fromStream = PassportHelper.ReadXml(stream);
+
+            foreach (var passport in new[] { fromPath, fromStream })
+            {
+                Assert.Equal("О поставке", passport.ANNOTATION);
+                Assert.Equal("Иванов И.И.", passport.SIGNERLIST.Single().SIGNERNAME);
+                Assert.Equal("ООО Ромашка", passport.ADDRLIST.Single().ADDRORG);
+                Assert.Equal(("DocKind", "Письмо"), (passport.CustomProperties[0].Name, passport.CustomProperties[0].Value));
+                Assert.Empty(passport.SIGNERDATELIST);
+                Assert.Empty(passport.OTHERBOOKMARKLIST);
+            }
+            Assert.Empty(new TaskPassport().SIGNERLIST);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void XmlHelperWritesFileStreamAndStringAndDropsUnsupportedCharacters()
+    {
+        var card = new Card { Name = "Карточка", Notes = { "первая" } };
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+        File.WriteAllText(path, "old content that must go");
+        try
+        {
+            XmlHelper.SerializeToXmlFile(XmlSerializationFlags.Indent, null, path, card);
+            var file = File.ReadAllText(path);
+            Assert.Contains("\n", file);
+            Assert.Equal("Карточка", XmlSerializationHelper.DeserializeFromXml<Card>(file).Name);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+        Assert.Throws<ArgumentException>(() => XmlHelper.SerializeToXmlFile(XmlSerializationFlags.None, null, " ", card));
+
+        using var stream = new MemoryStream();
+        XmlHelper.SerializeToStream(XmlSerializationFlags.None, null, stream, card);
+        Assert.DoesNotContain("\n", Encoding.UTF8.GetString(stream.ToArray()));
+        stream.Position = 0;
+        Assert.Equal("первая", XmlSerializationHelper.DeserializeFromStream<Card>(stream).Notes.Single());
+
+        var dirty = new Card { Name = "a\U0001F600b" };
+        Assert.Contains("a\U0001F600b", XmlHelper.SerializeToXmlString(XmlSerializationFlags.None, null, dirty));
+        Assert.Contains("<Name>ab</Name>", XmlHelper.SerializeToXmlString(XmlSerializationFlags.RemoveUnsupportedChars, null, dirty));
+    }
+
+    [Fact]
+    public void SerializationHelperCleansAControlCharacterCopyOnlyWhenAsked()
+    {
+        var card = new Card { Name = " \u0001Иван\u0007 ", Notes = { "\u0002строка\r\n" } };
+
+        var xml = XmlSerializationHelper.SerializeToXml(card, null, null, XmlSerializationFlags.RemoveUnsupportedChars);
+        var back = XmlSerializationHelper.DeserializeFromXml<Card>(xml);
+        Assert.Equal("Иван", back.Name);
+        Assert.Equal("строка", back.Notes.Single());
+        Assert.Equal(" \u0001Иван\u0007 ", card.Name);
+
+        Assert.ThrowsAny<Exception>(() => XmlSerializationHelper.SerializeToXml(card));
+
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+        try
+        {
+            XmlSerializationHelper.SerializeToFile(new Card { Name = "Файл" }, path);
+            Assert.Equal("Файл", XmlSerializationHelper.DeserializeFromFile<Card>(path).Name);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+}
