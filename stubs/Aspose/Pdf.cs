@@ -115,9 +115,16 @@ namespace Aspose.Pdf
 {
     public class PageSize
     {
-        public static PageSize A4 { get; set; }
-        public float Width { get; set; }
-        public float Height { get; set; }
+        private PageSize(float width, float height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        /// <summary>A4 in points (1/72 inch): 595 x 842.</summary>
+        public static PageSize A4 { get; } = new(595, 842);
+        public float Width { get; }
+        public float Height { get; }
     }
 }
 
