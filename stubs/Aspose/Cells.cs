@@ -1,6 +1,5 @@
-// Stand-in for the commercial Aspose.Cells library (skeleton; filled in by the stand-in issues).
-using System.Collections;
-
+// Stand-in for the commercial Aspose.Cells library: its licence, options and enums. The workbook (over NPOI) is in
+// Cells/; saving as PDF is a plain renderer of the cells' text (StandIn.PlainPdf).
 namespace Aspose.Cells
 {
     public class License
@@ -8,107 +7,46 @@ namespace Aspose.Cells
         public License() { }
         public void SetLicense(string licenseName) => StandIn.Licensing.Refuse("Cells", licenseName);
     }
-}
 
-namespace Aspose.Cells
-{
-    public class Workbook : IDisposable
-    {
-        public Workbook(string file) { }
-        public Workbook(Stream stream) { }
-        public Workbook(string file, LoadOptions loadOptions) { }
-        public Workbook(Stream stream, LoadOptions loadOptions) { }
-        public Workbook(string file, HtmlLoadOptions loadOptions) { }
-        public Workbook(Stream stream, HtmlLoadOptions loadOptions) { }
-        public WorksheetCollection Worksheets { get; set; }
-        public void Save(string fileName) => throw new NotImplementedException();
-        public void Save(string fileName, SaveFormat saveFormat) => throw new NotImplementedException();
-        public void Save(Stream stream, SaveFormat saveFormat) => throw new NotImplementedException();
-        public void Save(string fileName, PdfSaveOptions saveOptions) => throw new NotImplementedException();
-        public void Save(Stream stream, PdfSaveOptions saveOptions) => throw new NotImplementedException();
-        public void Dispose() { }
-    }
-}
-
-namespace Aspose.Cells
-{
-    public class WorksheetCollection : IEnumerable<Worksheet>
-    {
-        public IEnumerator<Worksheet> GetEnumerator() => throw new NotImplementedException();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-}
-
-namespace Aspose.Cells
-{
-    public class Worksheet
-    {
-        public PageSetup PageSetup { get; set; }
-        public void AutoFitColumns() => throw new NotImplementedException();
-    }
-}
-
-namespace Aspose.Cells
-{
-    public class PageSetup
-    {
-        public int Zoom { get; set; }
-        public int FitToPagesTall { get; set; }
-        public int FitToPagesWide { get; set; }
-    }
-}
-
-namespace Aspose.Cells
-{
     public class PdfSaveOptions
     {
-        public PdfSaveOptions() { }
-        public Aspose.Cells.Rendering.PdfCompliance Compliance { get; set; }
-        public void SetImageResample(int desiredPPI, int jpegQuality) => throw new NotImplementedException();
-    }
-}
+        /// <summary>The PDF/A-1 conformance level the PDF is marked with, or null.</summary>
+        internal string PdfAConformance;
+        internal int ImageResolution, ImageQuality;
 
-namespace Aspose.Cells
-{
+        public PdfSaveOptions() { }
+        public Aspose.Cells.Rendering.PdfCompliance Compliance
+        {
+            set => PdfAConformance = value == Rendering.PdfCompliance.PdfA1b ? "B" : null;
+        }
+
+        /// <summary>Kept as the quality of images in the PDF (the plain renderer draws the cells' text only).</summary>
+        public void SetImageResample(int desiredPPI, int jpegQuality) => (ImageResolution, ImageQuality) = (desiredPPI, jpegQuality);
+    }
+
     public class LoadOptions
     {
-        public LoadOptions(LoadFormat loadFormat) { }
-        public MemorySetting MemorySetting { get; set; }
-        public bool ParsingFormulaOnOpen { get; set; }
-    }
-}
+        internal readonly LoadFormat Format;
+        internal MemorySetting Memory;
+        internal bool EvaluateFormulas;
 
-namespace Aspose.Cells
-{
+        public LoadOptions(LoadFormat loadFormat) => Format = loadFormat;
+        public MemorySetting MemorySetting { set => Memory = value; }
+        /// <summary>True evaluates every formula on load, so the cells hold their results.</summary>
+        public bool ParsingFormulaOnOpen { set => EvaluateFormulas = value; }
+    }
+
+    /// <summary>Loads each HTML table into a sheet of its own.</summary>
     public class HtmlLoadOptions
     {
         public HtmlLoadOptions() { }
     }
-}
 
-namespace Aspose.Cells
-{
-    public enum SaveFormat
-    {
-        Ods,
-        Xlsx,
-    }
-}
+    public enum SaveFormat { Ods, Xlsx }
 
-namespace Aspose.Cells
-{
-    public enum LoadFormat
-    {
-        Excel97To2003,
-    }
-}
+    public enum LoadFormat { Excel97To2003 }
 
-namespace Aspose.Cells
-{
-    public enum MemorySetting
-    {
-        MemoryPreference,
-    }
+    public enum MemorySetting { MemoryPreference }
 }
 
 namespace Aspose.Cells.Rendering
@@ -117,21 +55,15 @@ namespace Aspose.Cells.Rendering
     {
         public ImageOrPrintOptions() { }
     }
-}
 
-namespace Aspose.Cells.Rendering
-{
+    /// <summary>The pages the workbook would print to: the same plain layout as its PDF save.</summary>
     public class WorkbookPrintingPreview
     {
-        public WorkbookPrintingPreview(Aspose.Cells.Workbook workbook, ImageOrPrintOptions options) { }
-        public int EvaluatedPageCount { get; set; }
-    }
-}
+        public WorkbookPrintingPreview(Aspose.Cells.Workbook workbook, ImageOrPrintOptions options) =>
+            EvaluatedPageCount = Aspose.Cells.SheetPdf.CountPages(workbook.Book);
 
-namespace Aspose.Cells.Rendering
-{
-    public enum PdfCompliance
-    {
-        PdfA1b,
+        public int EvaluatedPageCount { get; }
     }
+
+    public enum PdfCompliance { PdfA1b }
 }
