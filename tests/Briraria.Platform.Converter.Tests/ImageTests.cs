@@ -42,7 +42,7 @@ public sealed class ImageTests : IDisposable
     }
 
     [Fact]
-    public void AsposeConverterPutsAWidePngOnOneLandscapePageScaledToA4AndRemovesItsTempFolder()
+    public void AsposeConverterPutsAWidePngOnOneLandscapePageAndEachTiffFrameOnItsOwnPage()
     {
         var png = Path.Combine(_dir, "wide.png");
         using (var bitmap = new SKBitmap(1200, 400))
@@ -64,6 +64,13 @@ public sealed class ImageTests : IDisposable
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, image.RawBytes.ToArray()[..2]); // JPEG, as pdfExportOptimize 0 asks
         Assert.True(pdf.TryGetXmpMetadata(out var xmp));
         Assert.Contains("pdfaid", xmp.GetXDocument().ToString());
+
+        var tif = Path.Combine(_dir, "two.tif");
+        WriteTwoPageTiff(tif);
+        AsposeImageConverter.Convert(NullLogger.Instance, tif, tif + ".pdf", false, PdfFormat.Default, PdfVersion.v_1_7, 0);
+        using var merged = PdfDocument.Open(tif + ".pdf");
+        Assert.All(merged.GetPages(), p => Assert.Equal((842, 595), ((int)p.Width, (int)p.Height)));
+        Assert.Equal(2, merged.NumberOfPages);
     }
 
     private static string[] GuidFolders() =>
