@@ -216,7 +216,7 @@ internal static class PlainPdf
                 NewPage();
             if (_gfx != null)
             {
-                using var stream = new MemoryStream(ToPng(block.Image));
+                using var stream = new MemoryStream(block.Image is [0xFF, 0xD8, ..] ? block.Image : ToPng(block.Image)); // JPEG kept as it is
                 using var image = XImage.FromStream(stream);
                 _gfx.DrawImage(image, x, _y, w, h);
             }
