@@ -1,5 +1,4 @@
-// Stand-in for the commercial Aspose.BarCode library (skeleton; filled in by the stand-in issues).
-using System.Collections;
+// Stand-in for the commercial Aspose.BarCode library: its licence check (the only member the code calls).
 
 namespace Aspose.BarCode
 {

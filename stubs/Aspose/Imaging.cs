@@ -91,14 +91,7 @@ namespace Aspose.Imaging
                 using var gfx = XGraphics.FromPdfPage(page);
                 gfx.DrawImage(picture, (pageWidth - width) / 2, (pageHeight - height) / 2, width, height);
             }
-            StandIn.XmpPacket packet = null;
-            if (core?.PdfA == true)
-            {
-                document.Version = 14;
-                packet = new StandIn.XmpPacket();
-                packet.MarkPdfA(1, "A");
-            }
-            StandIn.XmpPacket.Save(document, stream, packet);
+            StandIn.PlainPdf.Save(document, stream, core?.PdfA == true ? "A" : null);
         }
 
         /// <summary>The pixels flattened on white (a page has no transparency; PDF/A-1 allows none), as JPEG at the quality given, else PNG.</summary>

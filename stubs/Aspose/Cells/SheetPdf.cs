@@ -19,14 +19,7 @@ internal static class SheetPdf
         using var document = new PdfDocument();
         foreach (var (blocks, layout) in Sheets(book))
             PlainPdf.RenderInto(document, blocks, layout);
-        XmpPacket packet = null;
-        if (pdfAConformance != null)
-        {
-            document.Version = 14;
-            packet = new XmpPacket();
-            packet.MarkPdfA(1, pdfAConformance);
-        }
-        XmpPacket.Save(document, output, packet);
+        PlainPdf.Save(document, output, pdfAConformance);
     }
 
     /// <summary>Each visible sheet with text, laid out on its own pages; one blank page when there is none.</summary>

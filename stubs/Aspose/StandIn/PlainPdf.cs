@@ -71,6 +71,12 @@ internal static class PlainPdf
     public static void Save(IEnumerable<TextBlock> blocks, Stream output, PageLayout layout = null, string pdfAConformance = null)
     {
         using var document = Render(blocks, layout);
+        Save(document, output, pdfAConformance);
+    }
+
+    /// <summary>Saves the document to the stream, marked as PDF/A-1 of the given conformance (version 1.4) when one is given.</summary>
+    public static void Save(PdfDocument document, Stream output, string pdfAConformance)
+    {
         XmpPacket packet = null;
         if (pdfAConformance != null)
         {

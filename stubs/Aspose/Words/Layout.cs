@@ -34,14 +34,7 @@ internal sealed class WordLayout
             pdf.Options.CompressContentStreams = true;
             pdf.Options.FlateEncodeMode = PdfSharp.Pdf.PdfFlateEncodeMode.BestCompression;
         }
-        XmpPacket packet = null;
-        if (options.Compliance == PdfCompliance.PdfA1a)
-        {
-            pdf.Version = 14;
-            packet = new XmpPacket();
-            packet.MarkPdfA(1, "A");
-        }
-        XmpPacket.Save(pdf, stream, packet);
+        PlainPdf.Save(pdf, stream, options.Compliance == PdfCompliance.PdfA1a ? "A" : null);
     }
 
     public static void SaveOdt(Document document, Stream stream)
