@@ -98,12 +98,6 @@ internal static class PlainPdf
         return writer.Pages;
     }
 
-    /// <summary>Plain paragraphs, one block per line of the text.</summary>
-    public static List<TextBlock> Paragraphs(string text, double size = 11) =>
-        (text ?? "").Replace("\r\n", "\n").Split('\n')
-            .Select(line => new TextBlock { Runs = { new TextRun { Text = line, Size = size } } })
-            .ToList();
-
     public static XFont Font(TextRun run)
     {
         EnsureFonts();

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using Aspose.StandIn;
 using Aspose.Words.Saving;
 using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Aspose.Words;

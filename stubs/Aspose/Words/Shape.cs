@@ -1,5 +1,4 @@
 // Stand-in for the commercial Aspose.Words library: pictures (w:drawing) inserted by the document builder.
-using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
