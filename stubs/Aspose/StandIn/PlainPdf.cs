@@ -56,7 +56,7 @@ internal static class PlainPdf
         return document;
     }
 
-    /// <summary>Lays the blocks out on pages appended to the document; returns how many pages it added.</summary>
+    /// <summary>Lays the blocks out on pages appended to the document (without one, only measures); returns how many pages it took.</summary>
     public static int RenderInto(PdfDocument document, IEnumerable<TextBlock> blocks, PageLayout layout = null)
     {
         EnsureFonts();
@@ -88,15 +88,7 @@ internal static class PlainPdf
     }
 
     /// <summary>How many pages the blocks take, without writing a PDF.</summary>
-    public static int CountPages(IEnumerable<TextBlock> blocks, PageLayout layout = null)
-    {
-        EnsureFonts();
-        var writer = new Writer(null, layout ?? new PageLayout());
-        foreach (var block in blocks)
-            writer.Place(block);
-        writer.Finish();
-        return writer.Pages;
-    }
+    public static int CountPages(IEnumerable<TextBlock> blocks, PageLayout layout = null) => RenderInto(null, blocks, layout);
 
     public static XFont Font(TextRun run)
     {
