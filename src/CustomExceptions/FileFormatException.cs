@@ -9,6 +9,6 @@ namespace Briraria.Platform.Converter.CustomExceptions
     public class FileFormatException : Exception
     {
         public FileFormatException(string inputFile, string fileFormat) :
-            base(string.Format(ConverterLocalization.ExtensionError, inputFile, fileFormat)) { }
+            base(string.Format(ConverterLocalization.ExtensionError, fileFormat, inputFile)) { }
     }
 }

@@ -74,11 +74,11 @@ namespace Briraria.Platform.Converter.Helpers {
 
                 if (propValue != null) {
                     if (propInfo.PropertyType.IsArray) {
-                        // The items are cleaned inside the source array, which is then shared with
-                        // the copy and not cloned. The cast needs a reference-type element array.
-                        var propArray = (object[])propValue;
+                        // The copy gets its own array with the items cleaned; the source array
+                        // stays as it was.
+                        var propArray = (Array)((Array)propValue).Clone();
                         for (int i = 0; i < propArray.Length; i++) {
-                            propArray[i] = CloneAny(propArray[i]);
+                            propArray.SetValue(CloneAny(propArray.GetValue(i)), i);
                         }
 
                         propInfo.SetValue(res, propArray);

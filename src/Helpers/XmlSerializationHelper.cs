@@ -42,12 +42,13 @@ public static class XmlSerializationHelper
     public static string SerializeToXml(object o, XmlSerializerNamespaces xsn, Encoding encoding,
         XmlSerializationFlags parms = XmlSerializationFlags.None)
     {
-        // The bytes are decoded by StreamReader, which detects a BOM and otherwise uses UTF-8.
+        // The bytes are decoded by StreamReader, which detects a BOM and otherwise uses the
+        // encoding they were written in (UTF-8 when none is given).
         using (var installStream = new MemoryStream())
         {
             SerializeToStream(o, installStream, xsn, encoding, parms);
             installStream.Seek(0, SeekOrigin.Begin);
-            using (var reader = new StreamReader(installStream))
+            using (var reader = new StreamReader(installStream, encoding ?? Encoding.UTF8))
             {
                 return reader.ReadToEnd();
             }

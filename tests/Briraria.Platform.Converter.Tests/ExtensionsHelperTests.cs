@@ -10,12 +10,11 @@ public class ExtensionsHelperTests
     {
         var input = Assert.Throws<FileFormatException>(() =>
             ExtensionsHelper.CheckTheFileExtensions("a.doc", "b.pdf", ".docx", ".pdf"));
-        Assert.Contains("Extension incorrect, valid [a.doc], current [.docx]", input.Message);
+        Assert.Contains("Extension incorrect, valid [.docx], current [a.doc]", input.Message);
 
         var output = Assert.Throws<FileFormatException>(() =>
             ExtensionsHelper.CheckTheFileExtensions("a.docx", "b", ".docx", ".pdf"));
-        Assert.Contains("[b]", output.Message);
-        Assert.Contains("[.pdf]", output.Message);
+        Assert.Contains("valid [.pdf], current [b]", output.Message);
 
         ExtensionsHelper.CheckTheFileExtensions("A.DOCX", "B.Pdf", ".docx", ".PDF");
     }

@@ -67,10 +67,12 @@ public sealed class ImageTests : IDisposable
 
         var tif = Path.Combine(_dir, "two.tif");
         WriteTwoPageTiff(tif);
-        AsposeImageConverter.Convert(NullLogger.Instance, tif, tif + ".pdf", false, PdfFormat.Default, PdfVersion.v_1_7, 0);
+        AsposeImageConverter.Convert(NullLogger.Instance, tif, tif + ".pdf", false, PdfFormat.PdfA, PdfVersion.v_1_7, 0);
         using var merged = PdfDocument.Open(tif + ".pdf");
         Assert.All(merged.GetPages(), p => Assert.Equal((842, 595), ((int)p.Width, (int)p.Height)));
         Assert.Equal(2, merged.NumberOfPages);
+        Assert.True(merged.TryGetXmpMetadata(out var mergedXmp));
+        Assert.Contains("pdfaid", mergedXmp.GetXDocument().ToString());
     }
 
     private static string[] GuidFolders() =>

@@ -3,6 +3,7 @@ using Briraria.Platform.Converter.Types;
 using DocumentFormat.OpenXml.Packaging;
 using Microsoft.Extensions.Logging.Abstractions;
 using PdfSharp.Pdf.IO;
+using UglyToad.PdfPig.Core;
 using PigDocument = UglyToad.PdfPig.PdfDocument;
 
 namespace Briraria.Platform.Converter.Tests;
@@ -38,6 +39,8 @@ public sealed class TaskTests : IDisposable
         {
             var pages = pig.GetPages().Select(p => string.Concat(p.Letters.Select(l => l.Value))).ToList();
             Assert.Contains("О поставке оборудования", pages[0]);
+            var painted = string.Concat(pig.GetPage(1).Letters.Where(l => l.RenderingMode != TextRenderingMode.Neither).Select(l => l.Value));
+            Assert.DoesNotContain("[SIGDT1]", painted);
             Assert.Equal("Подписанноевложение", pages[^2].Replace(" ", ""));
             Assert.Equal("Местоконец", pages[^1].Replace(" ", ""));
         }
@@ -48,10 +51,16 @@ public sealed class TaskTests : IDisposable
             Assert.Matches(@"^[\d.,]+:[\d.,]+:1$", info.GetString("/RegDateXYP"));
             // The template's signer marker is reported; the clear-marked attachment's is not.
             Assert.Matches(@"^[\d.,]+:[\d.,]+:1$", info.GetString("/SignXYP 1"));
+            Assert.Matches(@"^[\d.,]+:[\d.,]+:1$", info.GetString("/SignDateXYP 1"));
             Assert.Equal(("14", "Письмо"), (info.GetString("/RegNumKegel"), info.GetString("/DocKind")));
         }
         Assert.Equal(0, PdfInputs.SignatureFields(signed));
         Assert.False(File.Exists(In("letter.woss")));
+
+        // The outputs are there now: only overwrite lets a second run replace them.
+        Assert.ThrowsAny<IOException>(() => TaskConverter.Convert(NullLogger.Instance, task, false, PdfFormat.Default, PdfVersion.v_1_7, 0));
+        TaskConverter.Convert(NullLogger.Instance, task, true, PdfFormat.Default, PdfVersion.v_1_7, 0);
+        Assert.False(File.Exists(In("tmpletter.pdf")));
     }
 
     [Fact]

@@ -17,6 +17,8 @@ public class XmlHelpersTests
     {
         public string Name { get; set; }
         public List<string> Notes { get; set; } = new List<string>();
+        public string[] Tags { get; set; }
+        public int[] Marks { get; set; }
     }
 
     [Fact]
@@ -80,13 +82,15 @@ public class XmlHelpersTests
     [Fact]
     public void SerializationHelperCleansAControlCharacterCopyOnlyWhenAsked()
     {
-        var card = new Card { Name = " \u0001Иван\u0007 ", Notes = { "\u0002строка\r\n" } };
+        var card = new Card { Name = " \u0001Иван\u0007 ", Notes = { "\u0002строка\r\n" }, Tags = new[] { "\u0003тег " }, Marks = new[] { 5 } };
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
-        var xml = XmlSerializationHelper.SerializeToXml(card, null, null, XmlSerializationFlags.RemoveUnsupportedChars);
+        var xml = XmlSerializationHelper.SerializeToXml(card, null, Encoding.GetEncoding(1251), XmlSerializationFlags.RemoveUnsupportedChars);
         var back = XmlSerializationHelper.DeserializeFromXml<Card>(xml);
         Assert.Equal("Иван", back.Name);
         Assert.Equal("строка", back.Notes.Single());
-        Assert.Equal(" \u0001Иван\u0007 ", card.Name);
+        Assert.Equal(("тег", 5), (back.Tags.Single(), back.Marks.Single()));
+        Assert.Equal((" \u0001Иван\u0007 ", "\u0003тег "), (card.Name, card.Tags[0]));
 
         Assert.ThrowsAny<Exception>(() => XmlSerializationHelper.SerializeToXml(card));
 

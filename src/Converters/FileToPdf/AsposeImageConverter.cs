@@ -86,6 +86,8 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 				pdfCoreOptions.PdfCompliance = PdfComplianceVersion.PdfA1a;
 			}
 
+			pdfOptions.PdfCoreOptions = pdfCoreOptions;
+
 			// A4 in PDF points (1/72 inch): 595 x 842.
 			var portraitSize = new SizeF(595, 842);
 			var landscapeSize = new SizeF(842, 595);

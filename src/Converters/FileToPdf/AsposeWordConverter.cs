@@ -98,8 +98,6 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 					pdfSaveOptions.Compliance = PdfCompliance.PdfA1a;
 				}
 
-				pdfSaveOptions.Compliance = PdfCompliance.PdfA1a;
-
 				doc.Save(tempStream, pdfSaveOptions);
 
 				tempStream.Position = 0;

@@ -70,7 +70,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             // [SIGNERSTAMP12]; a marker like [SIGNERSTAMP0] is not matched.
             TextFragmentAbsorber textFragmentAbsorber =
                 new TextFragmentAbsorber(
-                    "\\[REGNUMSTAMP\\]|\\[REGDATESTAMP\\]|\\[REGNUMDATESTAMP\\]|\\[BARCODESTAMP\\]|\\[SIGNERSTAMP[1-9][0-9]{0,2}\\]|\\[SIGNERDATE[1-9][0-9]{0,2}\\]|\\[SIGNERFACSIMILE[1-9][0-9]{0,2}\\]|\\[SIGNERFACSIMILE_SIGN[1-9][0-9]{0,2}\\]|\\[SIGNER_FACSIMILE[1-9][0-9]{0,2}\\]");
+                    "\\[REGNUMSTAMP\\]|\\[REGDATESTAMP\\]|\\[REGNUMDATESTAMP\\]|\\[BARCODESTAMP\\]|\\[SIGNERSTAMP[1-9][0-9]{0,2}\\]|\\[SIGNERDATE[1-9][0-9]{0,2}\\]|\\[SIGDT[1-9][0-9]{0,2}\\]|\\[SIGNERFACSIMILE[1-9][0-9]{0,2}\\]|\\[SIGNERFACSIMILE_SIGN[1-9][0-9]{0,2}\\]|\\[SIGNER_FACSIMILE[1-9][0-9]{0,2}\\]");
             // The true argument makes the pattern a regular expression, so the brackets must stay
             // escaped.
             TextSearchOptions textSearchOptions = new TextSearchOptions(true);
@@ -110,7 +110,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             // Document, which the caller must save.
             TextFragmentAbsorber textFragmentAbsorber =
                 new TextFragmentAbsorber(
-                    "\\[REGNUMSTAMP\\]|\\[REGDATESTAMP\\]|\\[REGNUMDATESTAMP\\]|\\[BARCODESTAMP\\]|\\[SIGNERSTAMP[1-9][0-9]{0,2}\\]|\\[SIGNERDATE[1-9][0-9]{0,2}\\]|\\[SIGNERFACSIMILE[1-9][0-9]{0,2}\\]|\\[SIGNERFACSIMILE_SIGN[1-9][0-9]{0,2}\\]|\\[SIGNER_FACSIMILE[1-9][0-9]{0,2}\\]");
+                    "\\[REGNUMSTAMP\\]|\\[REGDATESTAMP\\]|\\[REGNUMDATESTAMP\\]|\\[BARCODESTAMP\\]|\\[SIGNERSTAMP[1-9][0-9]{0,2}\\]|\\[SIGNERDATE[1-9][0-9]{0,2}\\]|\\[SIGDT[1-9][0-9]{0,2}\\]|\\[SIGNERFACSIMILE[1-9][0-9]{0,2}\\]|\\[SIGNERFACSIMILE_SIGN[1-9][0-9]{0,2}\\]|\\[SIGNER_FACSIMILE[1-9][0-9]{0,2}\\]");
             TextSearchOptions textSearchOptions = new TextSearchOptions(true);
             textFragmentAbsorber.TextSearchOptions = textSearchOptions;
             //Accepting Absorer for document's pages

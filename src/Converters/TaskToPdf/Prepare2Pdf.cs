@@ -1080,6 +1080,11 @@ public static class Prepare2Pdf
         
         for (var i = 1; i < 50; i++)
         {
+            searchTargets.Add(new PdfAnalizer.StampTarget($"[SIGDT{i}]", "SignDateXYP", i));
+        }
+        
+        for (var i = 1; i < 50; i++)
+        {
             searchTargets.Add(new PdfAnalizer.StampTarget($"[SIGNERFACSIMILE{i}]", "SignFaxXYP", i));
         }
         

@@ -157,12 +157,12 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
                     }
 
                     Prepare2(logger, inputPath, inputXmlPath, outputDocxPath, outputPath, null, null,
-                             pdfFormat, pdfVersion, pdfExportOptimize, useMemoryOptimization, tempFolderForMemory);
+                             pdfFormat, pdfVersion, pdfExportOptimize, useMemoryOptimization, tempFolderForMemory, overwrite);
                 }
                 else
                 {
                     Prepare2(logger, inputPath, inputXmlPath, outputDocxPath, outputPath, attachments, clearMarks,
-                             pdfFormat, pdfVersion, pdfExportOptimize, useMemoryOptimization, tempFolderForMemory);
+                             pdfFormat, pdfVersion, pdfExportOptimize, useMemoryOptimization, tempFolderForMemory, overwrite);
                 }
                 logger.LogDebug("TaskConverter. Конвертация завершена в void Convert, файл: {file}", task.Input.InputFile);
             }
@@ -252,7 +252,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         /// </summary>
         static void Prepare2(Logger logger, string inputPath, string inputXmlPath, string outputDocxPath, string outputPath,
                              List<string> attachments, List<string> clearMarks,
-                             PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize, bool useMemoryOptimization, string tempFolderForMemory)
+                             PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize, bool useMemoryOptimization, string tempFolderForMemory, bool overwrite)
         {
             logger.LogDebug("TaskConverter. Загружаем документ в void Prepare2: {loadedFile}", inputPath);
             Document doc = new Document(inputPath);
@@ -279,9 +279,9 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             if (!string.IsNullOrEmpty(outputDocxPath))
             {
                 logger.LogDebug("TaskConverter. Перемещаем файл {templateFile} в {outputFile} ", fileTmp, outputDocxPath);
-                // File.Move throws if outputDocxPath already exists; the Delete that follows finds
-                // nothing left to remove, since the move already took the file.
-                File.Move(fileTmp, outputDocxPath);
+                // Without overwrite, File.Move throws if outputDocxPath already exists; the Delete
+                // that follows finds nothing left to remove, since the move already took the file.
+                File.Move(fileTmp, outputDocxPath, overwrite);
                 logger.LogDebug("TaskConverter. Удаляем файл {templateFile}", fileTmp);
                 File.Delete(fileTmp);
             }
@@ -307,8 +307,8 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
                 }
 
                 logger.LogDebug("TaskConverter. Перемещаем файл {templatePdfFile} в {outputFile} ", fileTmpPdf, outputPath);
-                // Throws if outputPath already exists.
-                File.Move(fileTmpPdf, outputPath);
+                // Without overwrite, throws if outputPath already exists.
+                File.Move(fileTmpPdf, outputPath, overwrite);
 
                 logger.LogDebug("TaskConverter. Удаляем файл {templateFile}", fileTmpPdf);
                 File.Delete(fileTmpPdf);

@@ -73,17 +73,14 @@ public class Workbook : IDisposable
     /// <summary>An xls (OLE2 signature) or xlsx (zip signature) workbook, whatever the file is called.</summary>
     private static IWorkbook Open(Stream stream, LoadOptions options)
     {
-        if (!stream.CanSeek)
-        {
-            var copy = new MemoryStream();
-            stream.CopyTo(copy);
-            copy.Position = 0;
-            stream = copy;
-        }
-        var start = stream.Position;
+        // NPOI closes the stream it reads, so it reads a copy and the caller's stream stays open.
+        var copy = new MemoryStream();
+        stream.CopyTo(copy);
+        copy.Position = 0;
+        stream = copy;
         var signature = new byte[8];
         stream.ReadAtLeast(signature, 8, false);
-        stream.Position = start;
+        stream.Position = 0;
         var ole = BitConverter.ToUInt64(signature) == 0xE11AB1A1E011CFD0;
         var zip = signature[0] == 'P' && signature[1] == 'K';
         if (options?.Format == LoadFormat.Excel97To2003 && !ole)
