@@ -107,7 +107,7 @@ public static class PdfHelper
         using (var ms = new MemoryStream())
         {
             output.Position = 0;
-            var pdfDocument = new Document(output);
+            using var pdfDocument = new Document(output);
             ConvertCollageToOtherPdfVersion(pdfDocument, pdfFormat, pdfVersion);
             pdfDocument.Save(ms);
             ms.Position = 0;

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
@@ -12,7 +13,15 @@ public static class XmlHelper
     /// <summary>
     /// Регулярное выражение для данных с недопустимыми шаблонами
     /// </summary>
-    private const string Pattern = @"[^\u0009\u000A\u000D\u0020-\uD7FF\uE000-\uFFFD]";
+    // A character XML does not allow, or one half of a surrogate pair standing alone (a whole
+    // pair is one valid character).
+    private const string Pattern = @"[^\u0009\u000A\u000D\u0020-\uD7FF\uD800-\uDFFF\uE000-\uFFFD]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]";
+
+    /// <summary>
+    /// Serializers built with attribute overrides, one per type and overrides object: each one
+    /// generates an assembly that is never unloaded, so it is built once and reused.
+    /// </summary>
+    private static readonly ConcurrentDictionary<(Type, XmlAttributeOverrides), XmlSerializer> Serializers = new();
 
     /// <summary>
     /// Сериализация данных в XML-файл
@@ -43,7 +52,7 @@ public static class XmlHelper
 
         if (xmlAttributeOverrides != null)
         {
-            new XmlSerializer(typeof(T), xmlAttributeOverrides).Serialize(writer, obj);
+            GetSerializer(typeof(T), xmlAttributeOverrides).Serialize(writer, obj);
         }
         else
         {
@@ -70,7 +79,7 @@ public static class XmlHelper
         
         if (xmlAttributeOverrides != null)
         {
-            new XmlSerializer(typeof(T), xmlAttributeOverrides).Serialize(writer, obj);
+            GetSerializer(typeof(T), xmlAttributeOverrides).Serialize(writer, obj);
         }
         else
         {
@@ -111,7 +120,7 @@ public static class XmlHelper
 
         using var writer = new StringWriter();
 
-        var serializer = new XmlSerializer(type, xmlAttributeOverrides);
+        var serializer = GetSerializer(type, xmlAttributeOverrides);
         
         serializer.Serialize(writer, obj);
         
@@ -143,6 +152,9 @@ public static class XmlHelper
 
         return xml;
     }
+
+    private static XmlSerializer GetSerializer(Type type, XmlAttributeOverrides xmlAttributeOverrides) =>
+        Serializers.GetOrAdd((type, xmlAttributeOverrides), key => new XmlSerializer(key.Item1, key.Item2));
 
     /// <summary>
     /// Преобразование строки с учетом опций

@@ -17,7 +17,7 @@ namespace Briraria.Platform.Converter.Services
             // Only ".tiff" is accepted as the output extension; ".tif" is rejected.
             ExtensionsHelper.CheckTheFileExtensions(input, output, ".pdf", ".tiff");
             SetAsposeLicense.PdfLicense();
-            var pdfDocument = new Aspose.Pdf.Document(input);
+            using var pdfDocument = new Aspose.Pdf.Document(input);
             DocumentDevice imageDevice = new TiffDevice();
             imageDevice.Process(pdfDocument, output);
         }
@@ -29,7 +29,7 @@ namespace Briraria.Platform.Converter.Services
         public Stream PdfToTiff(Stream input)
         {
             SetAsposeLicense.PdfLicense();
-            var pdfDocument = new Aspose.Pdf.Document(input);
+            using var pdfDocument = new Aspose.Pdf.Document(input);
             DocumentDevice imageDevice = new TiffDevice();
             var resultStream = new MemoryStream();
             imageDevice.Process(pdfDocument, resultStream);

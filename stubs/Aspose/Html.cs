@@ -15,7 +15,7 @@ namespace Aspose.Html
 
 namespace Aspose.Html
 {
-    public class HTMLDocument
+    public class HTMLDocument : IDisposable
     {
         internal readonly HtmlDocument Document = new();
 
@@ -25,6 +25,9 @@ namespace Aspose.Html
             var path = Uri.TryCreate(address, UriKind.Absolute, out var uri) && uri.IsFile ? uri.LocalPath : address;
             Document.Load(path);
         }
+
+        /// <summary>Lets go of the parsed nodes.</summary>
+        public void Dispose() => Document.DocumentNode.RemoveAllChildren();
     }
 
     /// <summary>The visible text of an HTML document as plain layout blocks.</summary>

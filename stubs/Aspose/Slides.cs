@@ -16,7 +16,7 @@ namespace Aspose.Slides
 
 namespace Aspose.Slides
 {
-    public class Presentation
+    public class Presentation : IDisposable
     {
         /// <summary>Points per EMU (English Metric Unit).</summary>
         private const double EmuPerPoint = 12700;
@@ -97,6 +97,9 @@ namespace Aspose.Slides
         /// </summary>
         public void Save(Stream stream, Aspose.Slides.Export.SaveFormat format, Aspose.Slides.Export.PdfOptions options) =>
             PlainPdf.Save(_blocks, stream, _layout, options?.PdfA == true ? "A" : null);
+
+        /// <summary>Lets go of the slides' text read at load.</summary>
+        public void Dispose() => _blocks.Clear();
     }
 }
 

@@ -61,15 +61,20 @@ public sealed class ImageTests : IDisposable
         var page = Assert.Single(pdf.GetPages());
         Assert.Equal((842, 280), ((int)page.Width, (int)page.Height));
         var image = Assert.Single(page.GetImages());
-        Assert.Equal(new byte[] { 0xFF, 0xD8 }, image.RawBytes.ToArray()[..2]); // JPEG, as pdfExportOptimize 0 asks
+        Assert.NotEqual(new byte[] { 0xFF, 0xD8 }, image.RawBytes.ToArray()[..2]); // not JPEG, as pdfExportOptimize 0 asks
         Assert.True(pdf.TryGetXmpMetadata(out var xmp));
         Assert.Contains("pdfaid", xmp.GetXDocument().ToString());
 
+        // A failed conversion leaves no side file behind that would stop the next one.
+        Assert.ThrowsAny<Exception>(() => AsposeImageConverter.Convert(NullLogger.Instance, png, output, false, PdfFormat.Default, PdfVersion.v_1_7, 0));
+        AsposeImageConverter.Convert(NullLogger.Instance, png, output, true, PdfFormat.Default, PdfVersion.v_1_7, 0);
+
         var tif = Path.Combine(_dir, "two.tif");
         WriteTwoPageTiff(tif);
-        AsposeImageConverter.Convert(NullLogger.Instance, tif, tif + ".pdf", false, PdfFormat.PdfA, PdfVersion.v_1_7, 0);
+        AsposeImageConverter.Convert(NullLogger.Instance, tif, tif + ".pdf", false, PdfFormat.PdfA, PdfVersion.v_1_7, 50);
         using var merged = PdfDocument.Open(tif + ".pdf");
         Assert.All(merged.GetPages(), p => Assert.Equal((842, 595), ((int)p.Width, (int)p.Height)));
+        Assert.All(merged.GetPages(), p => Assert.Equal(new byte[] { 0xFF, 0xD8 }, p.GetImages().Single().RawBytes.ToArray()[..2])); // JPEG at quality 50
         Assert.Equal(2, merged.NumberOfPages);
         Assert.True(merged.TryGetXmpMetadata(out var mergedXmp));
         Assert.Contains("pdfaid", mergedXmp.GetXDocument().ToString());

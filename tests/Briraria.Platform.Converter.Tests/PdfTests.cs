@@ -122,7 +122,7 @@ public class PdfTests : IDisposable
     public void SetPdfPropertiesWritesStampPositionsKegelsAndPassportPropertiesIntoInfo()
     {
         var pdf = PdfInputs.Write(Temp("task.pdf"),
-            Page((72, 100, "[REGNUMSTAMP] [REGDATESTAMP]"), (72, 300, "[SIGNERSTAMP1] [SIGNERDATE1]")),
+            Page((72, 100, "[REGNUMSTAMP] [REGDATESTAMP]"), (72, 300, "[SIGNERSTAMP1] [SIGNERDATE1] [SIGDT1]")),
             Page((72, 100, "Вложение [SIGNERSTAMP2]")));
         var xml = Temp("passport.xml");
         File.WriteAllText(xml, "<PASSPORT><CustomProperties><CustomProperty Name=\"Проект\" Value=\"ЫВАНОВ ИВАН\" /></CustomProperties>" +
@@ -130,7 +130,7 @@ public class PdfTests : IDisposable
 
         var result = Prepare2Pdf.SetPdfProperties(xml, pdf, 1, PdfFormat.PdfA, PdfVersion.v_1_4, new Dictionary<string, string>(), 12, 0, 0, 10);
 
-        Assert.Equal((1, 1, true, true, false), (result.SignCount, result.SignDateCount, result.RegNumStamp, result.RegDateStamp, result.RegNumDateStamp));
+        Assert.Equal((1, 2, true, true, false), (result.SignCount, result.SignDateCount, result.RegNumStamp, result.RegDateStamp, result.RegNumDateStamp));
         Assert.Equal(new[] { "passport.xml", "task.pdf" }, Directory.GetFiles(_dir).Select(Path.GetFileName).Order());
         using (var document = PdfReader.Open(pdf, PdfDocumentOpenMode.Import))
         {
@@ -140,7 +140,10 @@ public class PdfTests : IDisposable
             Assert.Matches(@"^72:[\d.,]+:1$", info.GetString("/SignXYP ДЛ-1"));
             Assert.Matches(@"^[\d.,]+:[\d.,]+:2$", info.GetString("/SignXYP ДЛ-2"));
             Assert.Matches(@"^[\d.,]+:[\d.,]+:1$", info.GetString("/SignDateXYP ДЛ-1"));
-            Assert.Equal(("12", "10", "Ыванов Иван"), (info.GetString("/RegNumKegel"), info.GetString("/SignDateKegel ДЛ-1"), info.GetString("/Проект")));
+            // The same signer's second date marker (SIGDT1 beside SIGNERDATE1) is numbered on.
+            Assert.Matches(@"^[\d.,]+:[\d.,]+:1$", info.GetString("/SignDateXYP ДЛ-1 1"));
+            Assert.Equal(("12", "10", "10", "Ыванов Иван"),
+                (info.GetString("/RegNumKegel"), info.GetString("/SignDateKegel ДЛ-1"), info.GetString("/SignDateKegel ДЛ-1 1"), info.GetString("/Проект")));
             Assert.Equal(14, document.Version);
             Assert.Equal(2, document.PageCount);
         }

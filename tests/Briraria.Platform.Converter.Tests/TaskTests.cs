@@ -1,6 +1,7 @@
 using Briraria.Platform.Converter.Converters.TaskToPdf;
 using Briraria.Platform.Converter.Types;
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.Extensions.Logging.Abstractions;
 using PdfSharp.Pdf.IO;
 using UglyToad.PdfPig.Core;
@@ -34,7 +35,12 @@ public sealed class TaskTests : IDisposable
         TaskConverter.Convert(NullLogger.Instance, task, true, PdfFormat.Default, PdfVersion.v_1_7, 0, true, _dir);
 
         using (var docx = WordprocessingDocument.Open(In("letter.docx"), false))
+        {
             Assert.Contains("О поставке оборудования", docx.MainDocumentPart!.Document.Body!.InnerText);
+            // The signers the template has no slot for get a stamp row: the stamp's cell across, then one of no width.
+            var stampRow = docx.MainDocumentPart.Document.Body.Descendants<TableRow>().Single(r => r.InnerText.Contains("[SIGNERSTAMP2]"));
+            Assert.Equal(new[] { "5000", "0" }, stampRow.Elements<TableCell>().Select(c => c.TableCellProperties?.TableCellWidth?.Width?.Value));
+        }
         using (var pig = PigDocument.Open(In("letter.pdf")))
         {
             var pages = pig.GetPages().Select(p => string.Concat(p.Letters.Select(l => l.Value))).ToList();

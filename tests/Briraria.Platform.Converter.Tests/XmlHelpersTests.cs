@@ -1,4 +1,5 @@
 using System.Text;
+using System.Xml.Serialization;
 using Briraria.Platform.Converter.Converters.TaskToPdf;
 using Briraria.Platform.Converter.Helpers;
 
@@ -50,7 +51,7 @@ public class XmlHelpersTests
     }
 
     [Fact]
-    public void XmlHelperWritesFileStreamAndStringAndDropsUnsupportedCharacters()
+    public void XmlHelperWritesFileStreamAndStringAndBuildsAnOverridesSerializerOnce()
     {
         var card = new Card { Name = "Карточка", Notes = { "первая" } };
         var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
@@ -74,10 +75,21 @@ public class XmlHelpersTests
         stream.Position = 0;
         Assert.Equal("первая", XmlSerializationHelper.DeserializeFromStream<Card>(stream).Notes.Single());
 
-        var dirty = new Card { Name = "a\U0001F600b" };
-        Assert.Contains("a\U0001F600b", XmlHelper.SerializeToXmlString(XmlSerializationFlags.None, null, dirty));
-        Assert.Contains("<Name>ab</Name>", XmlHelper.SerializeToXmlString(XmlSerializationFlags.RemoveUnsupportedChars, null, dirty));
+        // A character outside the basic plane is a valid surrogate pair: cleaning keeps it.
+        var wide = new Card { Name = "a\U0001F600b" };
+        Assert.Contains("<Name>a\U0001F600b</Name>", XmlHelper.SerializeToXmlString(XmlSerializationFlags.RemoveUnsupportedChars, null, wide));
+
+        // With overrides, the serializer (and the assembly it generates) is built once for the same overrides.
+        var overrides = new XmlAttributeOverrides();
+        XmlHelper.SerializeToXmlString(XmlSerializationFlags.None, overrides, card);
+        var generated = GeneratedCardSerializers();
+        XmlHelper.SerializeToXmlString(XmlSerializationFlags.None, overrides, card);
+        XmlHelper.SerializeToStream(XmlSerializationFlags.None, overrides, new MemoryStream(), card);
+        Assert.Equal(generated, GeneratedCardSerializers());
     }
+
+    private static int GeneratedCardSerializers() =>
+        AppDomain.CurrentDomain.GetAssemblies().Count(a => a.IsDynamic && a.GetTypes().Any(t => t.Name == "XmlSerializationWriterCard"));
 
     [Fact]
     public void SerializationHelperCleansAControlCharacterCopyOnlyWhenAsked()

@@ -124,7 +124,8 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
                     wb.Save(tmpStream, pdfSaveOptions);
                     tmpStream.Position = 0;
 
-                    tmpStream.CopyTo(outputStream);
+                    if (outputStream != null)
+                        tmpStream.CopyTo(outputStream);
                 }
             }
         }

@@ -23,7 +23,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
             try
             {
                 logger.LogDebug("AsposeHtmlConverter. open: {inputFile}", input);
-                var document = new Aspose.Html.HTMLDocument(input);
+                using var document = new Aspose.Html.HTMLDocument(input);
 
                 logger.LogDebug("AsposeHtmlConverter. save: {inputFile}", input);
                 var pdfSaveOptions = new Aspose.Html.Saving.PdfSaveOptions();
@@ -62,9 +62,10 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
             {
                 tmpStream.Position = 0;
                 var document = new Aspose.Words.Document();
-                // Removes the default empty section, so the document holds only the inserted HTML
-                // content.
+                // Removes the default section and its content, then puts back the one empty section
+                // the builder needs, so the document holds only the inserted HTML content.
                 document.RemoveAllChildren();
+                document.EnsureMinimum();
 
                 var builder = new Aspose.Words.DocumentBuilder(document);
                 // Reads the raw HTML text only; relative resources are resolved by Aspose.Words,

@@ -58,6 +58,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 				// Cleanup also runs in finally; the second pass is harmless because
 				// DeleteTemporaryFiles checks that the folder still exists.
 				DeleteTemporaryFiles(tempDirectory);
+				File.Delete(tempOutput);
 
 				throw new Exception($"Ошибка конвертации AsposeImageConverter: {input}; {ex}");
 			}
@@ -75,7 +76,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 
 			var pdfCoreOptions = new PdfCoreOptions();
 
-			if (pdfExportOptimize <= 0)
+			if (pdfExportOptimize != 0)
 			{
 				pdfCoreOptions.JpegQuality = pdfExportOptimize <= 0 ? 20 : pdfExportOptimize;
 				pdfCoreOptions.Compression = PdfImageCompressionOptions.Jpeg;
@@ -134,7 +135,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 
 			var pdfCoreOptions = new PdfCoreOptions();
 
-			if (pdfExportOptimize <= 0)
+			if (pdfExportOptimize != 0)
 			{
 				pdfCoreOptions.JpegQuality = pdfExportOptimize <= 0 ? 20 : pdfExportOptimize;
 				pdfCoreOptions.Compression = PdfImageCompressionOptions.Jpeg;
@@ -238,7 +239,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 
 					var pdfCoreOptions = new PdfCoreOptions();
 
-					if (pdfExportOptimize <= 0)
+					if (pdfExportOptimize != 0)
 					{
 						pdfCoreOptions.JpegQuality = pdfExportOptimize <= 0 ? 20 : pdfExportOptimize;
 						pdfCoreOptions.Compression = PdfImageCompressionOptions.Jpeg;
@@ -276,7 +277,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 
 					var pdfCoreOptions = new PdfCoreOptions();
 
-					if (pdfExportOptimize <= 0)
+					if (pdfExportOptimize != 0)
 					{
 						pdfCoreOptions.JpegQuality = pdfExportOptimize <= 0 ? 20 : pdfExportOptimize;
 						pdfCoreOptions.Compression = PdfImageCompressionOptions.Jpeg;

@@ -20,7 +20,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 			{
 				logger.LogDebug("AsposePowerPointConverter. open: {inputFile}", [input]);
 
-				var presentation = new Presentation(input);
+				using var presentation = new Presentation(input);
 
 				logger.LogDebug("AsposePowerPointConverter. save : {inputFile}", [input]);
 
@@ -67,7 +67,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 			{
 				tempStream.Position = 0;
 
-				var presentation = new Presentation(input);
+				using var presentation = new Presentation(input);
 
 				var pdfOptions = new PdfOptions();
 
@@ -87,7 +87,8 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 
 				tempStream.Position = 0;
 
-				tempStream.CopyTo(outputStream);
+				if (outputStream != null)
+					tempStream.CopyTo(outputStream);
 			}
 		}
 
@@ -103,7 +104,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
 
 				tempStream.Position = 0;
 
-				var presentation = new Presentation(tempStream);
+				using var presentation = new Presentation(tempStream);
 
 				var pdfOptions = new PdfOptions();
 

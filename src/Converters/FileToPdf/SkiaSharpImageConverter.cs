@@ -144,7 +144,7 @@ public class SkiaSharpImageConverter
         }
         else
         {
-            SKBitmap bitmap = SKBitmap.Decode(codec);            
+            using SKBitmap bitmap = SKBitmap.Decode(codec);            
             
             var page = PageSize.A4;
             using (var canvas = pdfDoc.BeginPage(page.Width, page.Height)) {
@@ -181,7 +181,7 @@ public class SkiaSharpImageConverter
             var width = tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();  
             var height = tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt();  
   
-            SKBitmap bitmap = new SKBitmap();
+            using SKBitmap bitmap = new SKBitmap();
             SKImageInfo info = new SKImageInfo(width, height); 
             // Throws InvalidDataException for sizes that cannot fit in one int array.
             var raster = AllocateRaster(width, height);
@@ -279,7 +279,7 @@ public class SkiaSharpImageConverter
         {
             // The codec has already read from the stream, so it is rewound before the full decode.
             stream.Seek(0, SeekOrigin.Begin); 
-            SKBitmap bitmap = SKBitmap.Decode(stream);                 
+            using SKBitmap bitmap = SKBitmap.Decode(stream);                 
             
             var page = PageSize.A4;
             using (var canvas = pdfDoc.BeginPage(page.Width, page.Height)) {
@@ -314,7 +314,7 @@ public class SkiaSharpImageConverter
                 var width = tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();  
                 var height = tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt();  
   
-                SKBitmap bitmap = new SKBitmap();
+                using SKBitmap bitmap = new SKBitmap();
                 SKImageInfo info = new SKImageInfo(width, height); 
                 var raster = AllocateRaster(width, height);
                 var pinnedRaster = GCHandle.Alloc(raster, GCHandleType.Pinned);
@@ -393,7 +393,7 @@ public class SkiaSharpImageConverter
             logger.LogDebug("SkiaSharpImageConverter. CreateFromImage other image: {inputFile}", input);
             
             stream.Seek(0, SeekOrigin.Begin); 
-            SKBitmap bitmap = SKBitmap.Decode(stream);                 
+            using SKBitmap bitmap = SKBitmap.Decode(stream);                 
             
             var page = PageSize.A4;
             using (var canvas = pdfDoc.BeginPage(page.Width, page.Height)) {
@@ -435,7 +435,7 @@ public class SkiaSharpImageConverter
                 var width = tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();  
                 var height = tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt();  
   
-                SKBitmap bitmap = new SKBitmap();
+                using SKBitmap bitmap = new SKBitmap();
                 SKImageInfo info = new SKImageInfo(width, height); 
                 var raster = AllocateRaster(width, height);
                 var pinnedRaster = GCHandle.Alloc(raster, GCHandleType.Pinned);

@@ -64,7 +64,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         {
             // The document is opened over the given stream; changes to marker visibility stay in
             // this in-memory Document and are not saved back here.
-            var pdf_doc = new Document(output);
+            using var pdf_doc = new Document(output);
 
             // Signer markers take a number from 1 to 999 with no leading zero, e.g.
             // [SIGNERSTAMP12]; a marker like [SIGNERSTAMP0] is not matched.

@@ -393,8 +393,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
 
                     cell3.AppendChild(paragraph3);
                     // A second, zero-width cell is added to the stamp row.
-                    documentBuilder.InsertCell();
-                    cell3.CellFormat.PreferredWidth = PreferredWidth.FromPercent(0);
+                    documentBuilder.InsertCell().CellFormat.PreferredWidth = PreferredWidth.FromPercent(0);
                     documentBuilder.EndRow();
 
                     documentBuilder.RowFormat.HeightRule = rowHeightRule;

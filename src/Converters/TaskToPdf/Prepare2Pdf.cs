@@ -252,7 +252,7 @@ public static class Prepare2Pdf
         SetAsposeLicense.PdfLicense();
 
         output.Position = 0;
-        Aspose.Pdf.Document result = new Aspose.Pdf.Document(output);
+        using Aspose.Pdf.Document result = new Aspose.Pdf.Document(output);
 
         var mainPages = result.Pages.Count;
 
@@ -260,7 +260,7 @@ public static class Prepare2Pdf
         {
             ClearAllSignature(attachment);
 
-            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(attachment);
+            using Aspose.Pdf.Document doc = new Aspose.Pdf.Document(attachment);
 
             if (clearMarks != null && clearMarks.Contains(attachment))
             {
@@ -283,13 +283,13 @@ public static class Prepare2Pdf
         SetAsposeLicense.PdfLicense();
 
         output.Position = 0;
-        var result = new Aspose.Pdf.Document(output);
+        using var result = new Aspose.Pdf.Document(output);
 
         var mainPages = result.Pages.Count;
 
         foreach (var attachment in attachments)
         {
-            var doc = new Aspose.Pdf.Document(attachment.Key);
+            using var doc = new Aspose.Pdf.Document(attachment.Key);
 
             if (attachment.Value)
             {
@@ -319,7 +319,7 @@ public static class Prepare2Pdf
             {
                 ClearAllSignature(attachment);
 
-                Aspose.Pdf.Document doc = new Aspose.Pdf.Document(attachment);
+                using Aspose.Pdf.Document doc = new Aspose.Pdf.Document(attachment);
                 if (clearMarks != null && clearMarks.Contains(attachment))
                 {
                     ClearAllMarks(doc); 
@@ -814,140 +814,151 @@ public static class Prepare2Pdf
         var srcPdf = Path.Combine(Path.GetDirectoryName(pdf), Guid.NewGuid().ToString());
         File.Move(pdf, srcPdf);
 
-        using (Aspose.Pdf.Document resultDoc = new Aspose.Pdf.Document())
+        try
         {
-            using (Aspose.Pdf.Document srcPdfDoc = new Aspose.Pdf.Document(srcPdf))
+            using (Aspose.Pdf.Document resultDoc = new Aspose.Pdf.Document())
             {
-                var exportTargets = FindStamps(srcPdfDoc);
-                var exportRegNumMark = exportTargets.FirstOrDefault(s => s.TargetText == "[REGNUMSTAMP]") != null;
-                var exportRegDateMark = exportTargets.FirstOrDefault(s => s.TargetText == "[REGDATESTAMP]") != null;
-                var exportRegNumDateMark = exportTargets.FirstOrDefault(s => s.TargetText == "[REGNUMDATESTAMP]") != null;
+                using (Aspose.Pdf.Document srcPdfDoc = new Aspose.Pdf.Document(srcPdf))
+                {
+                    var exportTargets = FindStamps(srcPdfDoc);
+                    var exportRegNumMark = exportTargets.FirstOrDefault(s => s.TargetText == "[REGNUMSTAMP]") != null;
+                    var exportRegDateMark = exportTargets.FirstOrDefault(s => s.TargetText == "[REGDATESTAMP]") != null;
+                    var exportRegNumDateMark = exportTargets.FirstOrDefault(s => s.TargetText == "[REGNUMDATESTAMP]") != null;
                 
-                var exportFacsimileMark = exportTargets.FirstOrDefault(s => s.TargetText.Contains("FACSIMILE")) != null;
+                    var exportFacsimileMark = exportTargets.FirstOrDefault(s => s.TargetText.Contains("FACSIMILE")) != null;
                 
-                var exportSignatureStampsCount = 0;
-                var exportSignatureDateCount = 0;
+                    var exportSignatureStampsCount = 0;
+                    var exportSignatureDateCount = 0;
 
-                TaskPassport passport;
-                if (!string.IsNullOrEmpty(xml))
-                {
-                    passport = PassportHelper.ReadXml(xml);
-                }
-                else
-                {
-                    passport = new TaskPassport();
-                }
+                    TaskPassport passport;
+                    if (!string.IsNullOrEmpty(xml))
+                    {
+                        passport = PassportHelper.ReadXml(xml);
+                    }
+                    else
+                    {
+                        passport = new TaskPassport();
+                    }
 
-                if (regNumKegel != 0)
-                {
-                    xmp.Add("RegNumKegel", regNumKegel.ToString());
-                }
+                    if (regNumKegel != 0)
+                    {
+                        xmp.Add("RegNumKegel", regNumKegel.ToString());
+                    }
         
-                if (regDateKegel != 0)
-                {
-                    xmp.Add("RegDateKegel", regDateKegel.ToString());
-                }
+                    if (regDateKegel != 0)
+                    {
+                        xmp.Add("RegDateKegel", regDateKegel.ToString());
+                    }
 
-                if (regNumDateKegel != 0)
-                {
-                    xmp.Add("RegNumDateKegel", regNumDateKegel.ToString());
-                }
+                    if (regNumDateKegel != 0)
+                    {
+                        xmp.Add("RegNumDateKegel", regNumDateKegel.ToString());
+                    }
                 
-                foreach (PdfAnalizer.StampTarget s in exportTargets)
-                {
-                    if (s.PropertyName.StartsWith("SignXYP"))
+                    foreach (PdfAnalizer.StampTarget s in exportTargets)
                     {
-                        if (s.SignerNum <= passport.SIGNERLIST.Count)
+                        if (s.PropertyName.StartsWith("SignXYP"))
                         {
-                            AddSignXYP(passport, s, xmp);
+                            if (s.SignerNum <= passport.SIGNERLIST.Count)
+                            {
+                                AddSignXYP(passport, s, xmp);
+                            }
+
+                            if (s.Targets.Any(t => t.Page <= mainPages))
+                            {
+                                exportSignatureStampsCount++;
+                            }
                         }
 
-                        if (s.Targets.Any(t => t.Page <= mainPages))
+                        if (s.PropertyName.StartsWith("SignDateXYP"))
                         {
-                            exportSignatureStampsCount++;
-                        }
-                    }
+                            if (s.SignerNum <= passport.SIGNERLIST.Count)
+                            {
+                                AddSignDateXYP(passport, s, xmp, signDateKegel);
+                            }
 
-                    if (s.PropertyName.StartsWith("SignDateXYP"))
-                    {
-                        if (s.SignerNum <= passport.SIGNERLIST.Count)
-                        {
-                            AddSignDateXYP(passport, s, xmp, signDateKegel);
+                            if (s.Targets.Any(t => t.Page <= mainPages))
+                            {
+                                exportSignatureDateCount++;
+                            }
                         }
 
-                        if (s.Targets.Any(t => t.Page <= mainPages))
+                        if (s.PropertyName.StartsWith("SignFaxXYP"))
                         {
-                            exportSignatureDateCount++;
+                            if (s.SignerNum <= passport.SIGNERLIST.Count)
+                            {
+                                AddSignXYP(passport, s, xmp);
+                            }
                         }
-                    }
-
-                    if (s.PropertyName.StartsWith("SignFaxXYP"))
-                    {
-                        if (s.SignerNum <= passport.SIGNERLIST.Count)
-                        {
-                            AddSignXYP(passport, s, xmp);
-                        }
-                    }
                     
-                    if (s.PropertyName.StartsWith("SignFaxSignXYP"))
-                    {
-                        if (s.SignerNum <= passport.SIGNERLIST.Count)
+                        if (s.PropertyName.StartsWith("SignFaxSignXYP"))
                         {
-                            AddSignXYP(passport, s, xmp);
+                            if (s.SignerNum <= passport.SIGNERLIST.Count)
+                            {
+                                AddSignXYP(passport, s, xmp);
+                            }
+                        }
+
+                        if (s.PropertyName.StartsWith("Sign_FaxXYP"))
+                        {
+                            if (s.SignerNum <= passport.SIGNERLIST.Count)
+                            {
+                                AddSignXYP(passport, s, xmp);
+                            }
+                        }
+
+                        if (s.PropertyName == "RegNumDateXYP")
+                        {
+                            AddManyXYPWithKegels(s.PropertyName, "RegNumDateKegel", s, xmp, indexedKegels, regNumDateKegel != 0);
+                        }
+
+                        if (s.PropertyName == "BarCodeXYP")
+                        {
+                            xmp.Add(s.PropertyName, s.FirstTarget.XYP);
+                        }
+
+                        if (s.PropertyName == "RegNumXYP")
+                        {
+                            AddManyXYPWithKegels(s.PropertyName, "RegNumKegel", s, xmp, indexedKegels, regNumKegel != 0);
+                        }
+
+                        if (s.PropertyName == "RegDateXYP")
+                        {
+                            AddManyXYPWithKegels(s.PropertyName, "RegDateKegel", s, xmp, indexedKegels, regDateKegel != 0);
                         }
                     }
 
-                    if (s.PropertyName.StartsWith("Sign_FaxXYP"))
+                    // Добавляем кастомные XMP поля. Унификация c Messages и TaskParser (Z08203)
+                    if (passport.CustomProperties != null && passport.CustomProperties.Any())
                     {
-                        if (s.SignerNum <= passport.SIGNERLIST.Count)
+                        foreach (CustomProperty cp in passport.CustomProperties)
                         {
-                            AddSignXYP(passport, s, xmp);
+                            if (!xmp.ContainsKey(cp.Name))
+                            {
+                                xmp.Add(cp.Name, cp.Value);
+                            }
                         }
                     }
 
-                    if (s.PropertyName == "RegNumDateXYP")
-                    {
-                        AddManyXYPWithKegels(s.PropertyName, "RegNumDateKegel", s, xmp, indexedKegels, regNumDateKegel != 0);
-                    }
-
-                    if (s.PropertyName == "BarCodeXYP")
-                    {
-                        xmp.Add(s.PropertyName, s.FirstTarget.XYP);
-                    }
-
-                    if (s.PropertyName == "RegNumXYP")
-                    {
-                        AddManyXYPWithKegels(s.PropertyName, "RegNumKegel", s, xmp, indexedKegels, regNumKegel != 0);
-                    }
-
-                    if (s.PropertyName == "RegDateXYP")
-                    {
-                        AddManyXYPWithKegels(s.PropertyName, "RegDateKegel", s, xmp, indexedKegels, regDateKegel != 0);
-                    }
-                }
-
-                // Добавляем кастомные XMP поля. Унификация c Messages и TaskParser (Z08203)
-                if (passport.CustomProperties != null && passport.CustomProperties.Any())
-                {
-                    foreach (CustomProperty cp in passport.CustomProperties)
-                    {
-                        if (!xmp.ContainsKey(cp.Name))
-                        {
-                            xmp.Add(cp.Name, cp.Value);
-                        }
-                    }
-                }
-
-                ModifyPdf(srcPdfDoc, resultDoc, srcPdf, pdf, pdfFormat, pdfVersion, xmp, WriteCustomProperties);
+                    ModifyPdf(srcPdfDoc, resultDoc, srcPdf, pdf, pdfFormat, pdfVersion, xmp, WriteCustomProperties);
         
-                return new Prepare2PdfResult(
-                    exportSignatureStampsCount, 
-                    exportSignatureDateCount, 
-                    exportRegNumMark, 
-                    exportRegDateMark, 
-                    exportRegNumDateMark,
-                    exportFacsimileMark);
+                    return new Prepare2PdfResult(
+                        exportSignatureStampsCount, 
+                        exportSignatureDateCount, 
+                        exportRegNumMark, 
+                        exportRegDateMark, 
+                        exportRegNumDateMark,
+                        exportFacsimileMark);
+                }
             }
+        }
+        catch
+        {
+            // The PDF goes back to its own name when the properties could not be written;
+            // once ModifyPdf has run, it has removed the moved-aside copy itself.
+            if (File.Exists(srcPdf))
+                File.Move(srcPdf, pdf);
+            throw;
         }
         
     }
@@ -967,10 +978,15 @@ public static class Prepare2Pdf
     {
         var signer = Passport.SIGNERLIST[s.SignerNum - 1].SIGNERDUE;
         var prefix = s.PropertyName + " " + signer;
-        for (int i = 0; i < s.Targets.Count(); i++)
+        // A signer's date marked by both SIGNERDATEn and SIGDTn: the second marker's positions
+        // are numbered on after the first one's.
+        var first = 0;
+        while (xmp.ContainsKey(prefix + (first > 0 ? $" {first}" : null)))
+            first++;
+        for (int i = first; i < first + s.Targets.Count(); i++)
         {
             string newKey = prefix + (i > 0 ? $" {i}" : null);
-            xmp.Add(newKey, s.Targets[i].XYP);
+            xmp.Add(newKey, s.Targets[i - first].XYP);
 
             if (signDateKegel != 0)
             {

@@ -23,11 +23,13 @@ public class DocumentBuilder
     private W.TableRow _row;
     private W.TableCell _cell;
 
-    /// <summary>The cursor starts at the start of the document.</summary>
+    /// <summary>The cursor starts at the start of the document, which needs a section to build in.</summary>
     public DocumentBuilder(Document doc)
     {
         _document = doc;
         var body = doc.Body;
+        if (!body.HasChildren)
+            throw new InvalidOperationException("The document has no section to build in.");
         _paragraph = body.Elements<W.Paragraph>().FirstOrDefault()
                      ?? body.InsertBefore(new W.Paragraph(), body.GetFirstChild<W.SectionProperties>());
         _container = _paragraph;

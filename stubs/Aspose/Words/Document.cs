@@ -106,13 +106,19 @@ public class Document
 
     public SectionCollection Sections => new(this);
 
-    /// <summary>Takes out every section: the body is left with a bare A4 page setup and no headers or footers.</summary>
+    /// <summary>Takes out every section: the body is left empty, with no page setup, headers or footers.</summary>
     public void RemoveAllChildren()
     {
         Body.RemoveAllChildren();
-        Body.Append(NewSection());
         Main.DeleteParts(Main.HeaderParts.ToList());
         Main.DeleteParts(Main.FooterParts.ToList());
+    }
+
+    /// <summary>A document with no section gets one: an empty paragraph on a bare A4 page.</summary>
+    public void EnsureMinimum()
+    {
+        if (!Body.HasChildren)
+            Body.Append(new W.Paragraph(), NewSection());
     }
 
     internal W.Settings Settings(bool create)
