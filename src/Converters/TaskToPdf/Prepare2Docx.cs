@@ -40,10 +40,10 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
 
             // Seeded to true, but TracksOnOff overwrites it with the document's real setting
             // before anything reads it.
-            bool flag = true;
+            bool trackRevisions = true;
             // Revision tracking is switched off during editing so inserted text and tables are not
             // recorded as tracked changes. It is restored just before saving.
-            TracksOnOff(document, true, ref flag);
+            TracksOnOff(document, true, ref trackRevisions);
 
             // The date table is built before the plain signer table. Whichever runs first adds
             // SIGNERSTAMPn bookmarks, which the second then counts through GetLastNumBookmark as
@@ -70,7 +70,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             // in place.
             SetOtherMarks(document, passport);
 
-            TracksOnOff(document, false, ref flag);
+            TracksOnOff(document, false, ref trackRevisions);
 
             Save(document, output);
 
@@ -92,14 +92,14 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             Document document = new Document(doc);
 
             TaskPassport passport;
-            bool flag = true;
+            bool trackRevisions = true;
             // Length is read from the stream, so the stream must support seeking.
             if (xml != null && xml.Length > 0)
                 passport = PassportHelper.ReadXml(xml);
             else
                 passport = new TaskPassport();
 
-            TracksOnOff(document, true, ref flag);
+            TracksOnOff(document, true, ref trackRevisions);
 
             bool signersDateStamp = CreateSignerDateTable(document, passport);
             bool signers = CreateSignerTable(document, passport);
@@ -113,7 +113,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             StampCorner(document, cornerStamp);
             SetOtherMarks(document, passport);
 
-            TracksOnOff(document, false, ref flag);
+            TracksOnOff(document, false, ref trackRevisions);
 
             Save(document, output);
 
@@ -134,7 +134,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             var cornerStampPath = "";
 
             TaskPassport passport;
-            bool flag = true;
+            bool trackRevisions = true;
             if (!string.IsNullOrEmpty(inputXmlPath))
             {
                 passport = PassportHelper.ReadXml(inputXmlPath);
@@ -144,7 +144,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             }
             else passport = new TaskPassport();
 
-            TracksOnOff(document, true, ref flag);
+            TracksOnOff(document, true, ref trackRevisions);
 
             bool signersDateStamp = CreateSignerDateTable(document, passport);
             bool signers = CreateSignerTable(document, passport);
@@ -160,7 +160,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             StampCorner(document, cornerStampPath);
             SetOtherMarks(document, passport);
 
-            TracksOnOff(document, false, ref flag);
+            TracksOnOff(document, false, ref trackRevisions);
             Save(document, output);
             return new Prepare2DocxResult(signers, signersDateStamp, regNumStamp, regDateStamp, regNumDateStamp, facsimileSign);
         }
@@ -179,7 +179,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             var cornerStampPath = "";
 
             TaskPassport passport;
-            bool flag = true;
+            bool trackRevisions = true;
             if (!string.IsNullOrEmpty(inputXmlPath))
             {
                 passport = PassportHelper.ReadXml(inputXmlPath);
@@ -187,7 +187,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             }
             else passport = new TaskPassport();
 
-            TracksOnOff(document, true, ref flag);
+            TracksOnOff(document, true, ref trackRevisions);
 
             bool signersDateStamp = CreateSignerDateTable(document, passport);
             bool signers = CreateSignerTable(document, passport);
@@ -201,7 +201,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             StampCorner(document, cornerStampPath);
             SetOtherMarks(document, passport);
 
-            TracksOnOff(document, false, ref flag);
+            TracksOnOff(document, false, ref trackRevisions);
 
             // An empty output path skips saving, yet the result flags are still computed.
             if (!string.IsNullOrEmpty(outputDocxPath)) //  null - не отдавать результирущий файл (для тестов)
@@ -332,9 +332,9 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
                 FontDataSaver fontDataSaver = null;
                 if( documentBuilder.CurrentNode != null && documentBuilder.CurrentNode.Range != null )
                 {   //сохраняем формат шрифта для введения таблицы в  таком стиле
-                    Run curentRun = documentBuilder.CurrentNode as Run;
-                    if( curentRun != null && curentRun.Font != null )
-                        fontDataSaver = new FontDataSaver(curentRun.Font);
+                    Run currentRun = documentBuilder.CurrentNode as Run;
+                    if( currentRun != null && currentRun.Font != null )
+                        fontDataSaver = new FontDataSaver(currentRun.Font);
                 }
 
                 Aspose.Words.Tables.Table table = documentBuilder.StartTable();
@@ -385,8 +385,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
                     paragraph3.ParagraphFormat.Alignment = ParagraphAlignment.Left;
                     // The empty SIGNERSTAMPn bookmark sits 38.5 mm from the left of the stamp row.
                     // SetMarks later turns it into a white placeholder for the signature stamp.
-                    var ind = ConvertUtil.MillimeterToPoint(38.5);
-                    paragraph3.ParagraphFormat.LeftIndent = ind;
+                    paragraph3.ParagraphFormat.LeftIndent = ConvertUtil.MillimeterToPoint(38.5);
 
                     paragraph3.AppendChild(new BookmarkStart(document, $"SIGNERSTAMP{MarkNumber}"));
                     paragraph3.AppendChild(new BookmarkEnd(document, $"SIGNERSTAMP{MarkNumber}"));
@@ -435,9 +434,9 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
                 FontDataSaver fontDataSaver = null;
                 if (documentBuilder.CurrentNode != null && documentBuilder.CurrentNode.Range != null)
                 {   //сохраняем формат шрифта для введения таблицы в  таком стиле
-                    Run curentRun = documentBuilder.CurrentNode as Run;
-                    if (curentRun != null && curentRun.Font != null)
-                        fontDataSaver = new FontDataSaver(curentRun.Font);
+                    Run currentRun = documentBuilder.CurrentNode as Run;
+                    if (currentRun != null && currentRun.Font != null)
+                        fontDataSaver = new FontDataSaver(currentRun.Font);
                 }
 
                 Aspose.Words.Tables.Table table = documentBuilder.StartTable();
@@ -483,8 +482,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
                     cell.CellFormat.VerticalAlignment = CellVerticalAlignment.Top;
                     Paragraph paragraph = new Paragraph(document);
                     paragraph.ParagraphFormat.Alignment = ParagraphAlignment.Left;
-                    var ind = ConvertUtil.MillimeterToPoint(38.5);
-                    paragraph.ParagraphFormat.LeftIndent = ind;
+                    paragraph.ParagraphFormat.LeftIndent = ConvertUtil.MillimeterToPoint(38.5);
 
                     paragraph.AppendChild(new BookmarkStart(document, $"SIGNERDATE{MarkNumber}"));
                     paragraph.AppendChild(new BookmarkEnd(document, $"SIGNERDATE{MarkNumber}"));
@@ -696,14 +694,14 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
                 BookmarkText(document, string.Format("ADDRADRESS{0}", j + 1), passport.ADDRLIST[j].ADDRADRESS);
             }
             // Executor name and phone are placed on two lines separated by "\n".
-            BookmarkText(document, string.Format("EXECUTOR"), passport.EXECUTOR != null ? $"{passport.EXECUTOR.EXECUTORNAME}\n{passport.EXECUTOR.EXECUTORPHONE}" : null);
-            BookmarkText(document, string.Format("EXECUTOR_LN"), passport.EXECUTOR_LN != null ? $"{passport.EXECUTOR_LN.EXECUTORNAME}\n{passport.EXECUTOR_LN.EXECUTORPHONE}" : null);
-            BookmarkText(document, string.Format("EXECUTORPOST"), passport.EXECUTORPOST);
-            BookmarkText(document, string.Format("EXECUTORMAIL"), passport.EXECUTORMAIL);
-            BookmarkText(document, string.Format("ANNOTATION"), passport.ANNOTATION);
-            BookmarkText(document, string.Format("REFNUMDATE"), passport.REFNUMDATE);
-            BookmarkText(document, string.Format("REFCRPNUMDATE"), passport.REFCRPNUMDATE);
-            BookmarkText(document, string.Format("ACCOST"), passport.ACCOST);
+            BookmarkText(document, "EXECUTOR", passport.EXECUTOR != null ? $"{passport.EXECUTOR.EXECUTORNAME}\n{passport.EXECUTOR.EXECUTORPHONE}" : null);
+            BookmarkText(document, "EXECUTOR_LN", passport.EXECUTOR_LN != null ? $"{passport.EXECUTOR_LN.EXECUTORNAME}\n{passport.EXECUTOR_LN.EXECUTORPHONE}" : null);
+            BookmarkText(document, "EXECUTORPOST", passport.EXECUTORPOST);
+            BookmarkText(document, "EXECUTORMAIL", passport.EXECUTORMAIL);
+            BookmarkText(document, "ANNOTATION", passport.ANNOTATION);
+            BookmarkText(document, "REFNUMDATE", passport.REFNUMDATE);
+            BookmarkText(document, "REFCRPNUMDATE", passport.REFCRPNUMDATE);
+            BookmarkText(document, "ACCOST", passport.ACCOST);
         }
 
         /// <summary>
@@ -827,31 +825,30 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         /// </summary>
         private static void ScanTextLabelsFontSizes(Document document)
         {
-            var delta = TextLabelVarNames.Keys.ToDictionary<string, string, int>(k => k, k => 0);
-            var paragraphs = document.Sections.Cast<Section>()
+            var counts = TextLabelVarNames.Keys.ToDictionary(k => k, k => 0);
+            var runs = document.Sections.Cast<Section>()
                 .SelectMany(sec =>
                     sec.Body.GetChildNodes(NodeType.Run, true).Cast<Run>()
                         .Concat(sec.HeadersFooters.Cast<HeaderFooter>().SelectMany(hf =>
                             hf.GetChildNodes(NodeType.Run, true).Cast<Run>())))
                 .ToList();
-            foreach (var para in paragraphs)
+            foreach (var run in runs)
             {
-                foreach (var c in delta.Keys.ToList())
+                foreach (var label in counts.Keys.ToList())
                 {
                     // Matching is per run. A placeholder split across several runs is not counted.
-                    if (para.Text.Contains(c))
+                    if (run.Text.Contains(label))
                     {
-                        delta[c] = delta[c] + 1;
-                        var count = delta[c];
-                        var text = TextLabelVarNames[c] + " " + count;
-                        float fontSize = (float)para.Font.Size;
-                        if (!VariableExists(document, text))
+                        counts[label] = counts[label] + 1;
+                        var variableName = TextLabelVarNames[label] + " " + counts[label];
+                        float fontSize = (float)run.Font.Size;
+                        if (!VariableExists(document, variableName))
                         {
-                            document.Variables.Add(text, fontSize.ToString());
+                            document.Variables.Add(variableName, fontSize.ToString());
                         }
                         else
                         {
-                            document.Variables[text] = fontSize.ToString();
+                            document.Variables[variableName] = fontSize.ToString();
                         }
 
                     }
@@ -875,7 +872,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         /// </summary>
         private static void BookmarkTextAndColor(Document document, string bookmarkName, string text)
         {
-            if (BookmartRunType(document, bookmarkName))
+            if (BookmarkRunType(document, bookmarkName))
             {
                 BookmarkSetColor(document, bookmarkName);
                 BookmarkText(document, bookmarkName, text);
@@ -950,7 +947,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         /// Reports whether a Run follows the bookmark start within two sibling steps before the
         /// bookmark end.
         /// </summary>
-        private static bool BookmartRunType(Document document, string bookmarkName)
+        private static bool BookmarkRunType(Document document, string bookmarkName)
         {
             if (document.Range.Bookmarks.Any(x => x.Name == bookmarkName))
             {
@@ -975,7 +972,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             if (document.Range.Bookmarks.Any(x => x.Name == bookmarkName))
             {
                 // Assumes BookmarkStart and its next sibling exist. Callers reach it only after
-                // BookmartRunType has returned true.
+                // BookmarkRunType has returned true.
                 Node node = document.Range.Bookmarks[bookmarkName].BookmarkStart.NextSibling;
                 for (int i = 0; i < 2; i++)
                 {
@@ -1015,16 +1012,16 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         private static string GetFontFromBookmark(Document document, string bookmarkName)
         {
             Run run = document.Range.Bookmarks[bookmarkName].BookmarkStart.NextSibling as Run;
-            Paragraph paraph = null;
+            Paragraph paragraph = null;
             if (run == null)
             {
-                paraph = document.Range.Bookmarks[bookmarkName].BookmarkStart.GetAncestor(NodeType.Paragraph) as Paragraph;
-                run = paraph.GetChildNodes(NodeType.Run, true).FirstOrDefault() as Run;
+                paragraph = document.Range.Bookmarks[bookmarkName].BookmarkStart.GetAncestor(NodeType.Paragraph) as Paragraph;
+                run = paragraph.GetChildNodes(NodeType.Run, true).FirstOrDefault() as Run;
             }
             if (run != null)
                 return run.Font.Size.ToString();
-            else if (paraph != null)
-                return paraph.ParagraphBreakFont.Size.ToString();
+            else if (paragraph != null)
+                return paragraph.ParagraphBreakFont.Size.ToString();
             else
                 return 0.ToString();
         }
@@ -1034,9 +1031,9 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         /// </summary>
         private static bool VariableExists(Document document, string VariableName)
         {
-            foreach (KeyValuePair<string, string> var in document.Variables)
+            foreach (KeyValuePair<string, string> variable in document.Variables)
             {
-                if (var.Key.ToUpper() == VariableName.ToUpper())
+                if (variable.Key.ToUpper() == VariableName.ToUpper())
                 {
                     return true;
                 }

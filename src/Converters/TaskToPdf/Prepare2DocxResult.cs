@@ -10,10 +10,10 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         /// Argument order must match the property order; all six are bools, so a swap still
         /// compiles.
         /// </summary>
-        public Prepare2DocxResult(bool listSingerStamps, bool listSignersStampsDates
+        public Prepare2DocxResult(bool listSignersStamps, bool listSignersStampsDates
             , bool regNumStamp, bool regDateStamp, bool regNumDateStamp, bool facsimileSign)
         {
-            this.ListSignersStamps = listSingerStamps;
+            this.ListSignersStamps = listSignersStamps;
             this.ListSignersStampsDates = listSignersStampsDates;
             this.RegNumStamp = regNumStamp;
             this.RegDateStamp = regDateStamp;

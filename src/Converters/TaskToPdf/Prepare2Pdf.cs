@@ -29,12 +29,12 @@ public static class Prepare2Pdf
     )
     {
         SetAsposeLicense.WordsLicense();
-        Document Words = new Document(doc);
+        Document document = new Document(doc);
 
-        ReadVariables(Words, out var regNumKegel, out var regDateKegel, out var regNumDateKegel, out var signDateKegel);
-        var indexedKegels = ReadIndexedKegels(Words);
+        ReadVariables(document, out var regNumKegel, out var regDateKegel, out var regNumDateKegel, out var signDateKegel);
+        var indexedKegels = ReadIndexedKegels(document);
 
-        Save(Words, output, pdfExportOptimize);
+        Save(document, output, pdfExportOptimize);
 
         output.Position = 0;
         var mainPages = Attach(output, attachments, clearMarks);
@@ -62,12 +62,12 @@ public static class Prepare2Pdf
     )
     {
         SetAsposeLicense.WordsLicense();
-        Document Words = new Document(doc);
+        Document document = new Document(doc);
 
-        ReadVariables(Words, out var regNumKegel, out var regDateKegel, out var regNumDateKegel, out var signDateKegel);
-        var indexedKegels = ReadIndexedKegels(Words);
+        ReadVariables(document, out var regNumKegel, out var regDateKegel, out var regNumDateKegel, out var signDateKegel);
+        var indexedKegels = ReadIndexedKegels(document);
 
-        Save(Words, output, pdfExportOptimize);
+        Save(document, output, pdfExportOptimize);
 
         output.Position = 0;
         var mainPages = Attach(output, attachments, clearMarks);
@@ -94,12 +94,12 @@ public static class Prepare2Pdf
     )
     {
         SetAsposeLicense.WordsLicense();
-        Document Words = new Document(doc);
+        Document document = new Document(doc);
 
-        ReadVariables(Words, out var regNumKegel, out var regDateKegel, out var regNumDateKegel, out var signDateKegel);
-        var indexedKegels = ReadIndexedKegels(Words);
+        ReadVariables(document, out var regNumKegel, out var regDateKegel, out var regNumDateKegel, out var signDateKegel);
+        var indexedKegels = ReadIndexedKegels(document);
 
-        Save(Words, output, pdfExportOptimize);
+        Save(document, output, pdfExportOptimize);
 
         output.Position = 0;
 
@@ -370,8 +370,7 @@ public static class Prepare2Pdf
 
         foreach(var textFragment in textFragmentAbsorber.TextFragments)
         {
-            string oldText = textFragment.Text;
-            textFragment.Text = new string(' ', oldText.Length);
+            textFragment.Text = new string(' ', textFragment.Text.Length);
         }
     }
     
@@ -963,9 +962,9 @@ public static class Prepare2Pdf
         
     }
 
-    private static void AddSignXYP(TaskPassport Passport, PdfAnalizer.StampTarget s, Dictionary<string, string> xmp)
+    private static void AddSignXYP(TaskPassport passport, PdfAnalizer.StampTarget s, Dictionary<string, string> xmp)
     {
-        var signer = Passport.SIGNERLIST[s.SignerNum - 1].SIGNERDUE;
+        var signer = passport.SIGNERLIST[s.SignerNum - 1].SIGNERDUE;
         var prefix = s.PropertyName + " " + signer;
         for (int i = 0; i < s.Targets.Count(); i++)
         {
@@ -974,9 +973,9 @@ public static class Prepare2Pdf
         }
     }
     
-    private static void AddSignDateXYP(TaskPassport Passport, PdfAnalizer.StampTarget s, Dictionary<string, string> xmp, float signDateKegel)
+    private static void AddSignDateXYP(TaskPassport passport, PdfAnalizer.StampTarget s, Dictionary<string, string> xmp, float signDateKegel)
     {
-        var signer = Passport.SIGNERLIST[s.SignerNum - 1].SIGNERDUE;
+        var signer = passport.SIGNERLIST[s.SignerNum - 1].SIGNERDUE;
         var prefix = s.PropertyName + " " + signer;
         // A signer's date marked by both SIGNERDATEn and SIGDTn: the second marker's positions
         // are numbered on after the first one's.
@@ -1069,10 +1068,10 @@ public static class Prepare2Pdf
             searchTargets.Add(new PdfAnalizer.StampTarget($"[SIGNER_FACSIMILE{i}]", "Sign_FaxXYP", i));
         }
 
-        var array = searchTargets.ToArray();
-        PdfAnalizer.FindStampTargets(output, array);
+        var targets = searchTargets.ToArray();
+        PdfAnalizer.FindStampTargets(output, targets);
 
-        return array.Where(st => st.Targets.Count > 0).ToArray();
+        return targets.Where(st => st.Targets.Count > 0).ToArray();
     }
     
     private static PdfAnalizer.StampTarget[] FindStamps(Aspose.Pdf.Document pdf)
@@ -1114,10 +1113,10 @@ public static class Prepare2Pdf
             searchTargets.Add(new PdfAnalizer.StampTarget($"[SIGNER_FACSIMILE{i}]", "Sign_FaxXYP", i));
         }
 
-        var array = searchTargets.ToArray();
-        PdfAnalizer.FindStampTargets(pdf, array);
+        var targets = searchTargets.ToArray();
+        PdfAnalizer.FindStampTargets(pdf, targets);
 
-        return array.Where(st => st.Targets.Count > 0).ToArray();
+        return targets.Where(st => st.Targets.Count > 0).ToArray();
     }
 
     private static void ModifyPdf(Stream output, PdfFormat pdfFormat, PdfVersion pdfVersion, Dictionary<string, string> xmp, Action<Aspose.Pdf.Document, Aspose.Pdf.Document, Dictionary<string, string>> functionToExec)
@@ -1145,9 +1144,8 @@ public static class Prepare2Pdf
 
                         foreach (var pair in existingMetadata)
                         {
-                            var p = pair.Key.Split(":");
-                            var n = existingMetadata.GetNamespaceURIByPrefix(p[0]);
-                            newMetadata.RegisterNamespaceURI(p[0], n);
+                            var prefix = pair.Key.Split(":")[0];
+                            newMetadata.RegisterNamespaceURI(prefix, existingMetadata.GetNamespaceURIByPrefix(prefix));
                             newMetadata.Add(pair.Key, pair.Value);
                         }
 
@@ -1160,10 +1158,6 @@ public static class Prepare2Pdf
                         output.SetLength(0);
 
                         tmpOutput.CopyTo(output);
-                    }
-                    catch
-                    {
-                        throw;
                     }
                     finally
                     {
@@ -1195,9 +1189,8 @@ public static class Prepare2Pdf
 
            foreach (var pair in existingMetadata)
            {
-               var p = pair.Key.Split(":");
-               var n = existingMetadata.GetNamespaceURIByPrefix(p[0]);
-               newMetadata.RegisterNamespaceURI(p[0], n);
+               var prefix = pair.Key.Split(":")[0];
+               newMetadata.RegisterNamespaceURI(prefix, existingMetadata.GetNamespaceURIByPrefix(prefix));
                newMetadata.Add(pair.Key, pair.Value);
            }
 
@@ -1218,10 +1211,6 @@ public static class Prepare2Pdf
                    }
                }
            }
-       }
-       catch (Exception e)
-       {
-           throw e;
        }
        finally
        {

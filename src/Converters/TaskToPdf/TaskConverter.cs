@@ -31,62 +31,55 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         /// </summary>
         public static void Convert(TaskContainer task, Stream output, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize)
         {
-            try
+            if (string.IsNullOrWhiteSpace(task.Input.InputFile))
             {
-                if (string.IsNullOrWhiteSpace(task.Input.InputFile))
-                {
-                    return;
-                }
-
-                if (string.IsNullOrWhiteSpace(task.Output.OutputPdfFile)
-                    && string.IsNullOrWhiteSpace(task.Output.OutputDocxFile))
-                {
-                    return;
-                }
-
-                // Sets the thread culture to ru-RU before conversion, so dates and numbers are
-                // formatted in Russian; this overload leaves the thread's culture changed after it
-                // returns.
-                Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("ru-RU");
-                Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.GetCultureInfo("ru-RU");
-
-                string inputPath = task.Input.InputFile;
-                string inputXmlPath = task.Input.InputXmlPassport;
-                string outputDocxPath = task.Output.OutputDocxFile;
-                string outputPath = task.Output.OutputPdfFile;
-                List<string> attachments = task.AttachFiles;
-                List<string> clearMarks = task.ClearMarkPdfFiles;
-
-                // Only a plain task with no attachments and no clear-mark files gets its output
-                // paths reshuffled; otherwise both paths are passed on unchanged.
-                if (task.AttachFiles.Count == 0 && task.ClearMarkPdfFiles.Count == 0)
-                {
-                    // A PDF path whose extension is not .pdf (case-insensitive) is dropped, so no
-                    // PDF is produced for it.
-                    if (string.IsNullOrEmpty(outputPath) || Path.GetExtension(outputPath).ToUpper() != ".PDF")
-                    {
-                        outputPath = null;
-                    }
-
-                    // A DOCX path ending in .pdf is treated as the PDF target and the DOCX output
-                    // is cancelled, e.g. OutputDocxFile "a.pdf" gives outputPath "a.pdf" and
-                    // outputDocxPath null.
-                    if (!string.IsNullOrEmpty(outputDocxPath) && Path.GetExtension(outputDocxPath).ToUpper() == ".PDF")
-                    {
-                        outputPath = outputDocxPath;
-                        outputDocxPath = null;
-                    }
-
-                    Prepare2(inputPath, output, inputXmlPath, outputDocxPath, outputPath, null, null, pdfFormat, pdfVersion, pdfExportOptimize, false, null);
-                }
-                else
-                {
-                    Prepare2(inputPath, output, inputXmlPath, outputDocxPath, outputPath, attachments, clearMarks, pdfFormat, pdfVersion, pdfExportOptimize, false, null);
-                }
+                return;
             }
-            catch (Exception)
+
+            if (string.IsNullOrWhiteSpace(task.Output.OutputPdfFile)
+                && string.IsNullOrWhiteSpace(task.Output.OutputDocxFile))
             {
-                throw;
+                return;
+            }
+
+            // Sets the thread culture to ru-RU before conversion, so dates and numbers are
+            // formatted in Russian; this overload leaves the thread's culture changed after it
+            // returns.
+            Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("ru-RU");
+            Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.GetCultureInfo("ru-RU");
+
+            string inputPath = task.Input.InputFile;
+            string inputXmlPath = task.Input.InputXmlPassport;
+            string outputDocxPath = task.Output.OutputDocxFile;
+            string outputPath = task.Output.OutputPdfFile;
+            List<string> attachments = task.AttachFiles;
+            List<string> clearMarks = task.ClearMarkPdfFiles;
+
+            // Only a plain task with no attachments and no clear-mark files gets its output
+            // paths reshuffled; otherwise both paths are passed on unchanged.
+            if (task.AttachFiles.Count == 0 && task.ClearMarkPdfFiles.Count == 0)
+            {
+                // A PDF path whose extension is not .pdf (case-insensitive) is dropped, so no
+                // PDF is produced for it.
+                if (string.IsNullOrEmpty(outputPath) || Path.GetExtension(outputPath).ToUpper() != ".PDF")
+                {
+                    outputPath = null;
+                }
+
+                // A DOCX path ending in .pdf is treated as the PDF target and the DOCX output
+                // is cancelled, e.g. OutputDocxFile "a.pdf" gives outputPath "a.pdf" and
+                // outputDocxPath null.
+                if (!string.IsNullOrEmpty(outputDocxPath) && Path.GetExtension(outputDocxPath).ToUpper() == ".PDF")
+                {
+                    outputPath = outputDocxPath;
+                    outputDocxPath = null;
+                }
+
+                Prepare2(inputPath, output, inputXmlPath, outputDocxPath, outputPath, null, null, pdfFormat, pdfVersion, pdfExportOptimize, false, null);
+            }
+            else
+            {
+                Prepare2(inputPath, output, inputXmlPath, outputDocxPath, outputPath, attachments, clearMarks, pdfFormat, pdfVersion, pdfExportOptimize, false, null);
             }
         }
 

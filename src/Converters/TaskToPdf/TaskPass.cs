@@ -252,15 +252,12 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
 		/// </summary>
 		public static TaskPassport ReadXml(string xml)
 		{
-			TaskPassport local = null;
 			XmlSerializer xmlSerializer = new XmlSerializer(typeof(TaskPassport));
 
 			using (StreamReader reader = new StreamReader(xml, Encoding.UTF8))
 			{
-				local = (TaskPassport)xmlSerializer.Deserialize(reader);
+				return (TaskPassport)xmlSerializer.Deserialize(reader);
 			}
-
-			return local;
 		}
 
 		/// <summary>
