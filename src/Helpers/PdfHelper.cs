@@ -49,31 +49,31 @@ public static class PdfHelper
     {
         // Collects the Aspose conversion log; when a conversion fails, its text goes into the
         // exception message.
-        using (var ms = new MemoryStream())
+        using (var logStream = new MemoryStream())
         {
-            var re = true;
+            var success = true;
             // Only PDF/A-1a is produced for PdfA, and elements that cannot be converted are
             // deleted instead of causing an error.
             if (pdfFormat == PdfFormat.PdfA)
             {
                 var opts = new PdfFormatConversionOptions(Aspose.Pdf.PdfFormat.PDF_A_1A)
-                    {ErrorAction = ConvertErrorAction.Delete, LogStream = ms};
+                    {ErrorAction = ConvertErrorAction.Delete, LogStream = logStream};
                 // If validation is skipped, or validation passes, conversion runs without default
                 // font substitution.
                 if (validate)
-                    re = pdfDocument.Validate(opts);
-                if (!re)
+                    success = pdfDocument.Validate(opts);
+                if (!success)
                     opts.FontEmbeddingOptions.UseDefaultSubstitution = true;
-                re = pdfDocument.Convert(opts);
-                if (!re)
+                success = pdfDocument.Convert(opts);
+                if (!success)
                 {
-                    ms.Position = 0;
-                    using (var sr = new StreamReader(ms))
+                    logStream.Position = 0;
+                    using (var reader = new StreamReader(logStream))
                     {
-                        var answ = sr.ReadToEnd();
+                        var log = reader.ReadToEnd();
                         throw new InvalidOperationException(ConverterLocalization.PdfToPdfAConvertError +
                                                             Environment.NewLine +
-                                                            answ);
+                                                            log);
                     }
                 }
             }
@@ -82,16 +82,16 @@ public static class PdfHelper
             // version is left as it is.
             if (GetPdfVersion(pdfDocument.Version) != pdfVersion)
             {
-                re = pdfDocument.Convert(ms, GetAsposePdfVersion(pdfVersion), ConvertErrorAction.Delete);
-                if (!re)
+                success = pdfDocument.Convert(logStream, GetAsposePdfVersion(pdfVersion), ConvertErrorAction.Delete);
+                if (!success)
                 {
-                    ms.Position = 0;
-                    using (var sr = new StreamReader(ms))
+                    logStream.Position = 0;
+                    using (var reader = new StreamReader(logStream))
                     {
-                        var answ = sr.ReadToEnd();
+                        var log = reader.ReadToEnd();
                         throw new InvalidOperationException(ConverterLocalization.PdfToVersionConvertError +
                                                             pdfVersion.ToString() + Environment.NewLine +
-                                                            answ);
+                                                            log);
                     }
                 }
             }

@@ -23,8 +23,7 @@ namespace Briraria.Platform.Converter.Helpers {
         private static IList CloneList(IList sourceList, int indent = 0) {
             var res = (IList)System.Activator.CreateInstance(sourceList.GetType());
             foreach (Object c in sourceList) {
-                var res2 = Clone4Serializing(c, indent);
-                res.Add(res2);
+                res.Add(Clone4Serializing(c, indent));
             }
             return res;
         }
@@ -93,16 +92,15 @@ namespace Briraria.Platform.Converter.Helpers {
             // Fields are copied after properties, so a field that backs a property overwrites the
             // property's value.
             foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Instance)) {
-                object propValue = null;
+                object fieldValue = null;
                 try {
-                    propValue = field.GetValue(source);
+                    fieldValue = field.GetValue(source);
                 }
                 catch {
                 }
 
-                if (propValue != null) {
-                    propValue = CloneAny(propValue);
-                    field.SetValue(res, propValue);
+                if (fieldValue != null) {
+                    field.SetValue(res, CloneAny(fieldValue));
                 }
             }
             return res;

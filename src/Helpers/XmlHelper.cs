@@ -116,19 +116,11 @@ public static class XmlHelper
     {
         // Only the RemoveUnsupportedChars flag affects the result. Indent is not applied to string
         // output.
-        var localizationOption = options;
-
         using var writer = new StringWriter();
 
-        var serializer = GetSerializer(type, xmlAttributeOverrides);
-        
-        serializer.Serialize(writer, obj);
-        
-        var xml = writer.ToString();
+        GetSerializer(type, xmlAttributeOverrides).Serialize(writer, obj);
 
-        xml = FormatData(localizationOption, xml);
-
-        return xml;
+        return FormatData(options, writer.ToString());
     }
 
     /// <summary>
@@ -140,17 +132,11 @@ public static class XmlHelper
     /// <returns>XML строка</returns>
     private static string ConvertToXml(XmlSerializationFlags options, Type type, object obj)
     {
-        var localizationOption = options;
-
         using var writer = new StringWriter();
 
         new XmlSerializer(type).Serialize(writer, obj);
-        
-        var xml = writer.ToString();
 
-        xml = FormatData(localizationOption, xml);
-
-        return xml;
+        return FormatData(options, writer.ToString());
     }
 
     private static XmlSerializer GetSerializer(Type type, XmlAttributeOverrides xmlAttributeOverrides) =>
@@ -159,12 +145,12 @@ public static class XmlHelper
     /// <summary>
     /// Преобразование строки с учетом опций
     /// </summary>
-    /// <param name="localizationOption">Флаги преобразования строки</param>
+    /// <param name="options">Флаги преобразования строки</param>
     /// <param name="str">Строка</param>
     /// <returns>Строка с примененными преобразованиями</returns>
-    private static string FormatData(XmlSerializationFlags localizationOption, string str)
+    private static string FormatData(XmlSerializationFlags options, string str)
     {
-        if (localizationOption.HasFlag(XmlSerializationFlags.RemoveUnsupportedChars))
+        if (options.HasFlag(XmlSerializationFlags.RemoveUnsupportedChars))
         {
             // Each match is one disallowed character, and Replace removes every occurrence of it.
             // Repeated characters are therefore removed on the first match, and later matches find

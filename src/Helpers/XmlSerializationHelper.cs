@@ -44,11 +44,11 @@ public static class XmlSerializationHelper
     {
         // The bytes are decoded by StreamReader, which detects a BOM and otherwise uses the
         // encoding they were written in (UTF-8 when none is given).
-        using (var installStream = new MemoryStream())
+        using (var memoryStream = new MemoryStream())
         {
-            SerializeToStream(o, installStream, xsn, encoding, parms);
-            installStream.Seek(0, SeekOrigin.Begin);
-            using (var reader = new StreamReader(installStream, encoding ?? Encoding.UTF8))
+            SerializeToStream(o, memoryStream, xsn, encoding, parms);
+            memoryStream.Seek(0, SeekOrigin.Begin);
+            using (var reader = new StreamReader(memoryStream, encoding ?? Encoding.UTF8))
             {
                 return reader.ReadToEnd();
             }
@@ -123,19 +123,18 @@ public static class XmlSerializationHelper
     {
         // The stream is not closed by this method itself, but closing the XmlWriter with default
         // settings may close it.
-        var stmFinal = stream;
         var settings = new XmlWriterSettings()
         {
             Encoding = encoding == null ? new UTF8Encoding() : encoding,
             Indent = indent
         };
-        using (var xmlSerializer = XmlWriter.Create(stmFinal, settings))
+        using (var xmlWriter = XmlWriter.Create(stream, settings))
         {
             if (xsn == null)
-                serializer.Serialize(xmlSerializer, o);
+                serializer.Serialize(xmlWriter, o);
             else
-                serializer.Serialize(xmlSerializer, o, xsn);
-            xmlSerializer.Close();
+                serializer.Serialize(xmlWriter, o, xsn);
+            xmlWriter.Close();
         }
     }
 

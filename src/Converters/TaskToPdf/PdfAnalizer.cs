@@ -64,7 +64,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
         {
             // The document is opened over the given stream; changes to marker visibility stay in
             // this in-memory Document and are not saved back here.
-            using var pdf_doc = new Document(output);
+            using var pdfDocument = new Document(output);
 
             // Signer markers take a number from 1 to 999 with no leading zero, e.g.
             // [SIGNERSTAMP12]; a marker like [SIGNERSTAMP0] is not matched.
@@ -76,7 +76,7 @@ namespace Briraria.Platform.Converter.Converters.TaskToPdf
             TextSearchOptions textSearchOptions = new TextSearchOptions(true);
             textFragmentAbsorber.TextSearchOptions = textSearchOptions;
             //Accepting Absorer for document's pages
-            pdf_doc.Pages.Accept(textFragmentAbsorber);
+            pdfDocument.Pages.Accept(textFragmentAbsorber);
             foreach (TextFragment textFragment in textFragmentAbsorber.TextFragments)
             {
                 // Hides the marker text so it does not print under the stamp placed at its
