@@ -23,7 +23,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
             logger.LogDebug("AsposeExcelConverter. start convertation: {inputFile}", input);
             // Writes to "<output>.tmp" first, so a failed save never leaves a partial file at the
             // output path.
-            var newOut = output + ".tmp";
+            var outputTmp = output + ".tmp";
 
             try
             {
@@ -64,21 +64,21 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
                         pdfSaveOptions.Compliance = PdfCompliance.PdfA1b;
                     }
 
-                    wb.Save(newOut, pdfSaveOptions);
+                    wb.Save(outputTmp, pdfSaveOptions);
 
                     // Without overwrite an existing output makes File.Move throw, and the temp
                     // file is deleted in the catch.
                     if (overwrite && File.Exists(output))
                         File.Delete(output);
 
-                    File.Move(newOut, output);
+                    File.Move(outputTmp, output);
 
                     logger.LogDebug("AsposeExcelConverter. end convertation: {inputFile} -> {outputFile} ", input, output);
                 }
             }
             catch (Exception ex)
             {
-                File.Delete(newOut);
+                File.Delete(outputTmp);
 
                 // Overload failures keep their exception type so callers can tell them apart from
                 // other errors; the original exception text is folded into the message.

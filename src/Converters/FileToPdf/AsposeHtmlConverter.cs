@@ -18,7 +18,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
         public static void Convert(Logger logger, string input, string output, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize)
         {
             logger.LogDebug("AsposeHtmlConverter. start convertation: {inputFile}", input);
-            var newOut = output + ".tmp";
+            var outputTmp = output + ".tmp";
 
             try
             {
@@ -33,19 +33,19 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
                     pdfSaveOptions.JpegQuality = pdfExportOptimize <= 0 ? 20 : pdfExportOptimize;
                 }
 
-                Aspose.Html.Converters.Converter.ConvertHTML(document, pdfSaveOptions, newOut);
+                Aspose.Html.Converters.Converter.ConvertHTML(document, pdfSaveOptions, outputTmp);
 
                 if (overwrite && File.Exists(output))
                     File.Delete(output);
 
-                File.Move(newOut, output);
+                File.Move(outputTmp, output);
 
 
                 logger.LogDebug("AsposeHtmlConverter. end convertation: {inputFile} -> {outputFile} ", input, output);
             }
             catch (Exception ex)
             {
-                File.Delete(newOut);
+                File.Delete(outputTmp);
                 throw new Exception($"Ошибка конвертации AsposeHtmlConverter: {input}; {ex}");
             }
         }
@@ -93,7 +93,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
         public static void ConvertByWord(Logger logger, string input, string output, bool overwrite, PdfFormat pdfFormat, PdfVersion pdfVersion, int pdfExportOptimize)
         {
             logger.LogDebug("AsposeHtmlConverter. start convertation: {inputFile}", input);
-            var newOut = output + ".tmp";
+            var outputTmp = output + ".tmp";
 
             try
             {
@@ -108,12 +108,12 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
                     OptimizeOutput = true,
                 };
 
-                doc.Save(newOut, saveOptions);
+                doc.Save(outputTmp, saveOptions);
 
                 if (overwrite && File.Exists(output))
                     File.Delete(output);
 
-                File.Move(newOut, output);
+                File.Move(outputTmp, output);
 
                 logger.LogDebug("AsposeHtmlConverter. end convertation: {inputFile} -> {outputFile} ", input, output);
             }
@@ -121,7 +121,7 @@ namespace Briraria.Platform.Converter.Converters.FileToPdf
             {
                 // Removes the partial temp file before the exception is wrapped with the input
                 // path.
-                File.Delete(newOut);
+                File.Delete(outputTmp);
                 throw new Exception($"Ошибка конвертации AsposeHtmlConverter: {input}; {ex}");
             }
         }

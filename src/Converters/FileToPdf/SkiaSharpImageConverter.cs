@@ -95,10 +95,10 @@ public class SkiaSharpImageConverter
         stream.Read(header, 0, 4);
         stream.Seek(0, SeekOrigin.Begin);
 
-        var pattern = new byte[] {73, 73, 42, 0};
-        var big = new byte[] {77, 77, 0, 42};
+        var littleEndian = new byte[] {73, 73, 42, 0};
+        var bigEndian = new byte[] {77, 77, 0, 42};
 
-        return header.SequenceEqual(pattern) || header.SequenceEqual(big);
+        return header.SequenceEqual(littleEndian) || header.SequenceEqual(bigEndian);
     }
 
     private static void CreateFromImage(Stream inputStream, Stream outputStream)
@@ -128,7 +128,7 @@ public class SkiaSharpImageConverter
                     // one is stretched to the full page, and its aspect ratio is not kept.
                     if (bitmap.Info.Size.Width <= page.Width && bitmap.Info.Size.Height <= page.Height)
                     {
-                        var rect = SkiaSharpImageConverter.GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
+                        var rect = GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
                         canvas.DrawBitmap(bitmap, rect, null);
                     }
                     else
@@ -173,8 +173,8 @@ public class SkiaSharpImageConverter
         using var pdfDoc = SKDocument.CreatePdf(outputStream);
         inputStream.Seek(0, SeekOrigin.Begin);
         using var tif = Tiff.ClientOpen("in-memory", "r", inputStream, new TiffStream());
-        int cntTif = tif.NumberOfDirectories();  
-        for (var i = 0; i < cntTif; i++)  
+        int directoryCount = tif.NumberOfDirectories();  
+        for (var i = 0; i < directoryCount; i++)  
         {  
             // SetDirectory takes a short, so the loop index is narrowed.
             tif.SetDirectory((short)i);
@@ -262,7 +262,7 @@ public class SkiaSharpImageConverter
                 using (var canvas = pdfDoc.BeginPage(page.Width, page.Height)) {
                     if (bitmap.Info.Size.Width <= page.Width && bitmap.Info.Size.Height <= page.Height)
                     {
-                        var rect = SkiaSharpImageConverter.GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
+                        var rect = GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
                         canvas.DrawBitmap(bitmap, rect, null);
                     }
                     else
@@ -285,7 +285,7 @@ public class SkiaSharpImageConverter
             using (var canvas = pdfDoc.BeginPage(page.Width, page.Height)) {
                 if (bitmap.Info.Size.Width <= page.Width && bitmap.Info.Size.Height <= page.Height)
                 {
-                    var rect = SkiaSharpImageConverter.GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
+                    var rect = GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
                     canvas.DrawBitmap(bitmap, rect, null);
                 }
                 else
@@ -307,8 +307,8 @@ public class SkiaSharpImageConverter
         {
             stream.Seek(0, SeekOrigin.Begin);
             using var tif = Tiff.ClientOpen("in-memory", "r", stream, new TiffStream());
-            int cntTif = tif.NumberOfDirectories();  
-            for (var i = 0; i < cntTif; i++)  
+            int directoryCount = tif.NumberOfDirectories();  
+            for (var i = 0; i < directoryCount; i++)  
             {  
                 tif.SetDirectory((short)i);
                 var width = tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();  
@@ -375,7 +375,7 @@ public class SkiaSharpImageConverter
                 using (var canvas = pdfDoc.BeginPage(page.Width, page.Height)) {
                     if (bitmap.Info.Size.Width <= page.Width && bitmap.Info.Size.Height <= page.Height)
                     {
-                        var rect = SkiaSharpImageConverter.GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
+                        var rect = GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
                         canvas.DrawBitmap(bitmap, rect, null);
                     }
                     else
@@ -399,7 +399,7 @@ public class SkiaSharpImageConverter
             using (var canvas = pdfDoc.BeginPage(page.Width, page.Height)) {
                 if (bitmap.Info.Size.Width <= page.Width && bitmap.Info.Size.Height <= page.Height)
                 {
-                    var rect = SkiaSharpImageConverter.GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
+                    var rect = GetRectangle(page.Width, page.Height, bitmap.Info.Size.Width, bitmap.Info.Size.Height);
                     canvas.DrawBitmap(bitmap, rect, null);
                 }
                 else
@@ -428,8 +428,8 @@ public class SkiaSharpImageConverter
         {
             stream.Seek(0, SeekOrigin.Begin);
             using var tif = Tiff.ClientOpen("in-memory", "r", stream, new TiffStream());
-            int cntTif = tif.NumberOfDirectories();  
-            for (var i = 0; i < cntTif; i++)  
+            int directoryCount = tif.NumberOfDirectories();  
+            for (var i = 0; i < directoryCount; i++)  
             {  
                 tif.SetDirectory((short)i);
                 var width = tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();  
